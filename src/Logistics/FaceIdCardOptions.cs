@@ -1,0 +1,11 @@
+namespace QuasaRio.Aliyun.Logistics
+{
+    /// <summary>
+    /// Endpoint base and app code for the face and ID-card comparison API.
+    /// </summary>
+    public class FaceIdCardOptions
+    {
+        public string ApiUrl { get; set; }
+        public string AppCode { get; set; }
+    }
+}
