@@ -2,6 +2,7 @@ using QuasaRio.Aliyun.AFS;
 using QuasaRio.Aliyun.Logs;
 using QuasaRio.Aliyun.Market;
 using QuasaRio.Aliyun.MNS;
+using QuasaRio.Aliyun.Mongo;
 using QuasaRio.Aliyun.OCR;
 using QuasaRio.Aliyun.RabbitMQ;
 using QuasaRio.Aliyun.Redis;
@@ -40,5 +41,10 @@ namespace QuasaRio.Aliyun
         /// 身份证识别配置
         /// </summary>
         public OcrIDCardOptions OcrIDCardOptions { get; set; }
+
+        /// <summary>
+        /// MongoDB连接配置，由BaseMongo读取
+        /// </summary>
+        public MongoOptions MongoOptions { get; set; }
     }
 }

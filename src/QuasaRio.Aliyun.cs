@@ -45,6 +45,7 @@ namespace QuasaRio.Aliyun
             // The same action fills one AliyunOptions object, and every singleton below reads its
             // own section from it.
             services.Configure(options);
+            services.AddHttpClient();
 
             // Each service here is a singleton, so it reads the options once, on first resolve.
             // Later changes to the options do not reach an instance that already exists.
@@ -309,6 +310,7 @@ namespace QuasaRio.Aliyun
             services.Configure(options);
             services.AddHttpClient();
             services.AddSingleton<ILogs, Logs.Logs>();
+            services.AddSingleton<IExceptionLogs, ExceptionLogs>();
             return services;
         }
 

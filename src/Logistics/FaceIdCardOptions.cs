@@ -7,5 +7,9 @@ namespace QuasaRio.Aliyun.Logistics
     {
         public string ApiUrl { get; set; }
         public string AppCode { get; set; }
+        /// <summary>
+        /// Base of the liveness check API, used by NewFaceIdCard's liveness calls.
+        /// </summary>
+        public string LifeCheckApiUrl { get; set; }
     }
 }

@@ -2,10 +2,10 @@ using Aliyun.Api.LogService.Domain.Log;
 using Aliyun.Api.LogService;
 using Aliyun.Api.LogService.Infrastructure.Protocol.Http;
 using Microsoft.Extensions.Options;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System;
-using QuasaRio.Aliyun.Settings;
 
 namespace QuasaRio.Aliyun.Logs
 {
@@ -66,6 +66,31 @@ namespace QuasaRio.Aliyun.Logs
 
             }
             return dataResult;
+        }
+
+        /// <summary>
+        /// Posts one entry to the default LogStore with the fields the logger provider writes, and
+        /// waits until the post is done.
+        /// </summary>
+        public void Error(string module, string content, Exception exception)
+        {
+            string applicationName = AppDomain.CurrentDomain.FriendlyName;
+            var contents = new Dictionary<string, string>
+            {
+                { "content", content },
+                { "exception", exception == null ? "" : JsonConvert.SerializeObject(exception) },
+                { "module", module },
+                { "level", "Error" },
+                { "timestamp", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString() },
+                { "time", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffffff") },
+            };
+            Client.PostLogStoreLogsAsync(new PostLogsRequest(logsOptions.LogStore, new LogGroupInfo()
+            {
+                Logs = new List<LogInfo>() { new LogInfo() { Time = DateTimeOffset.Now, Contents = contents } },
+                LogTags = new Dictionary<string, string>(),
+                Source = applicationName,
+                Topic = applicationName
+            })).GetAwaiter().GetResult();
         }
     }
 }

@@ -3,10 +3,8 @@ using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using QuasaRio.Aliyun.Credit;
 using QuasaRio.Aliyun;
 using Microsoft.Extensions.Options;
-using QuasaRio.Aliyun.IdentityUser;
 
 namespace QuasaRio.Aliyun.Market
 {
