@@ -1,0 +1,82 @@
+using Aliyun.MNS.Model;
+using Microsoft.Extensions.DependencyInjection;
+using QuasaRio.Aliyun.MNS;
+using Xunit;
+
+namespace QuasaRio.Aliyun.Tests
+{
+    /// <summary>
+    /// IMNSMQ through AddAliyun on the MNS stand-in.
+    /// </summary>
+    public class MNSTests
+    {
+        private readonly IMNSMQ mns = Support.Aliyun(o => o.MNSMQOptions = new MNSMQOptions
+        {
+            AccessKeyId = "id", AccessKeySecret = "secret", Endpoint = "http://mns-" + Guid.NewGuid().ToString("N"), TopicName = "events",
+        }).GetRequiredService<IMNSMQ>();
+
+        [Fact]
+        public async Task AQueueSendsReceivesAndDeletesMessages()
+        {
+            Assert.True(await (Task<bool>)mns.CreateQueue("orders"));
+            Assert.True(await mns.SendMessag("orders", "first"));
+            Assert.True(await mns.SendMessag("orders", "second"));
+
+            var deleted = await mns.ReceiveMessage("orders");
+            var kept = await mns.ReceiveMessage("orders", false);
+
+            Assert.Equal("first", deleted.Message.Body);
+            Assert.Equal("second", kept.Message.Body);
+            Assert.True(await (Task<bool>)mns.DeleteMessage("orders", kept.Message.ReceiptHandle));
+            Assert.Null(mns.ReceiveMessage("orders", 1));
+        }
+
+        [Fact]
+        public async Task AMessageNotDeletedComesBackAfterTheVisibilityTimeout()
+        {
+            await mns.CreateQueue("slow", VisibilityTimeout: 1);
+            await mns.SendMessag("slow", "work");
+
+            var first = mns.ReceiveMessage("slow", 0);
+            var again = mns.ReceiveMessage("slow", 3);
+
+            Assert.Equal(first.Message.Id, again.Message.Id);
+            Assert.False(await (Task<bool>)mns.DeleteMessage("slow", first.Message.ReceiptHandle));
+            Assert.True(await (Task<bool>)mns.DeleteMessage("slow", again.Message.ReceiptHandle));
+        }
+
+        [Fact]
+        public async Task ATopicDeliversToTheSubscribedQueue()
+        {
+            await mns.CreateQueue("inbox");
+            Assert.True(await (Task<bool>)mns.CreateTopic());
+            Assert.True(await (Task<bool>)mns.Subscribe("inbox-sub", "inbox"));
+
+            Assert.True(await (Task<bool>)mns.PublishMessage("published"));
+
+            Assert.Equal("published", mns.ReceiveMessage("inbox", 1).Message.Body);
+        }
+
+        [Fact]
+        public async Task MissingQueuesAndTopicsAndEmptyQueuesReportFailure()
+        {
+            await mns.CreateQueue("empty");
+            Assert.Null(mns.ReceiveMessage("empty", 1));
+
+            Assert.True(await (Task<bool>)mns.DeleteQueue(new DeleteQueueRequest("empty")));
+            Assert.False(await mns.SendMessag("empty", "lost"));
+            Assert.Null(await mns.ReceiveMessage("never-created"));
+            Assert.True(await (Task<bool>)mns.DeleteTopic());
+            Assert.False(await (Task<bool>)mns.PublishMessage("lost"));
+        }
+
+        [Fact]
+        public async Task ABodyOverTheMaximumSizeIsRefused()
+        {
+            await mns.CreateQueue("small", MaximumMessageSize: 4);
+
+            Assert.False(await mns.SendMessag("small", "12345"));
+            Assert.True(await mns.SendMessag("small", "1234"));
+        }
+    }
+}
