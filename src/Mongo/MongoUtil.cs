@@ -67,6 +67,10 @@ namespace QuasaRio.Aliyun.Mongo
                     MongoTableAttribute scriptattr = (MongoTableAttribute)attr;  //取name 的值
                     collectionName = scriptattr.Name;
                 }
+                else if (attr is DataAnnotations.MongoTableAttribute annotation)
+                {
+                    collectionName = annotation.Name;
+                }
             }
             mongoCollection = MongoDatabase.GetCollection<T>(collectionName);
         }

@@ -24,6 +24,13 @@ namespace QuasaRio.Aliyun.Tests
         public int Rank { get; set; }
     }
 
+    [Mongo.DataAnnotations.MongoTable("annotated")]
+    public class AnnotatedNote
+    {
+        public ObjectId Id { get; set; }
+        public string Text { get; set; }
+    }
+
     public class Shop : BaseGeo
     {
         public string Name { get; set; }
@@ -181,10 +188,12 @@ namespace QuasaRio.Aliyun.Tests
         {
             services.GetRequiredService<MongoUtil<Note>>().InsertOne(new Note { Text = "x" });
             services.GetRequiredService<MongoUtil<Shop>>().InsertOne(new Shop { Name = "y" });
+            services.GetRequiredService<MongoUtil<AnnotatedNote>>().InsertOne(new AnnotatedNote { Text = "z" });
 
             var db = new MongoClient(connectionString).GetDatabase(database);
             Assert.Equal(1, db.GetCollection<BsonDocument>("notes").CountDocuments(FilterDefinition<BsonDocument>.Empty));
             Assert.Equal(1, db.GetCollection<BsonDocument>(typeof(Shop).FullName).CountDocuments(FilterDefinition<BsonDocument>.Empty));
+            Assert.Equal(1, db.GetCollection<BsonDocument>("annotated").CountDocuments(FilterDefinition<BsonDocument>.Empty));
         }
     }
 }
