@@ -32,9 +32,10 @@ namespace QuasaRio.Aliyun.Tests
         }
 
         [Fact]
-        public async Task AMessageNotDeletedComesBackAfterTheVisibilityTimeout()
+        public async Task TheQueuesVisibilityTimeoutAndMaximumSizeTakeEffect()
         {
-            await mns.CreateQueue("slow", VisibilityTimeout: 1);
+            await mns.CreateQueue("slow", VisibilityTimeout: 1, MaximumMessageSize: 4);
+            Assert.False(await mns.SendMessag("slow", "12345"));
             await mns.SendMessag("slow", "work");
 
             var first = mns.ReceiveMessage("slow", 0);
@@ -68,15 +69,6 @@ namespace QuasaRio.Aliyun.Tests
             Assert.Null(await mns.ReceiveMessage("never-created"));
             Assert.True(await (Task<bool>)mns.DeleteTopic());
             Assert.False(await (Task<bool>)mns.PublishMessage("lost"));
-        }
-
-        [Fact]
-        public async Task ABodyOverTheMaximumSizeIsRefused()
-        {
-            await mns.CreateQueue("small", MaximumMessageSize: 4);
-
-            Assert.False(await mns.SendMessag("small", "12345"));
-            Assert.True(await mns.SendMessag("small", "1234"));
         }
     }
 }
