@@ -2,7 +2,8 @@ using Aliyun.Api.LogService.Domain.Log;
 using Aliyun.Api.LogService;
 using Aliyun.Api.LogService.Infrastructure.Protocol.Http;
 using Microsoft.Extensions.Options;
-using Newtonsoft.Json;
+using Microsoft.Extensions.Logging;
+using QuasaRio.Aliyun.Logs.Logger;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System;
@@ -69,28 +70,13 @@ namespace QuasaRio.Aliyun.Logs
         }
 
         /// <summary>
-        /// Posts one entry to the default LogStore with the fields the logger provider writes, and
-        /// waits until the post is done.
+        /// Writes one Error entry to the default LogStore through this class's client, with the
+        /// fields that AliyunLogger writes.
         /// </summary>
         public void Error(string module, string content, Exception exception)
         {
-            string applicationName = AppDomain.CurrentDomain.FriendlyName;
-            var contents = new Dictionary<string, string>
-            {
-                { "content", content },
-                { "exception", exception == null ? "" : JsonConvert.SerializeObject(exception) },
-                { "module", module },
-                { "level", "Error" },
-                { "timestamp", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString() },
-                { "time", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffffff") },
-            };
-            Client.PostLogStoreLogsAsync(new PostLogsRequest(logsOptions.LogStore, new LogGroupInfo()
-            {
-                Logs = new List<LogInfo>() { new LogInfo() { Time = DateTimeOffset.Now, Contents = contents } },
-                LogTags = new Dictionary<string, string>(),
-                Source = applicationName,
-                Topic = applicationName
-            })).GetAwaiter().GetResult();
+            var logger = new AliyunLogger(Client, string.Empty, module, new LogsOptions { LogStore = logsOptions.LogStore }, null, new LoggerExternalScopeProvider());
+            logger.Log(LogLevel.Error, default, content, exception, (state, _) => state);
         }
     }
 }
