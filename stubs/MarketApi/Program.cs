@@ -18,6 +18,7 @@ var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory
 JsonArray Table(string name) => data[name].AsArray();
 string Text(JsonNode node, string field) => node?[field]?.GetValue<string>();
 JsonNode Person(string idNumber) => Table("people").FirstOrDefault(p => Text(p, "idNumber") == idNumber);
+bool Named(JsonNode person, string name) => person != null && Text(person, "name") == name;
 // Liveness orders: order number to whether its page was opened.
 var livenessOrders = new ConcurrentDictionary<string, bool>();
 
@@ -72,7 +73,7 @@ app.MapPost("/realname/v1", (HttpRequest request) =>
 {
     var form = request.Form;
     var person = Person(form["idNo"]);
-    if (person == null || Text(person, "name") != form["name"])
+    if (!Named(person, form["name"]))
     {
         return Results.Json(new { respCode = "0008", respMessage = "身份证号与姓名不一致", idNo = form["idNo"].ToString(), name = form["name"].ToString() });
     }
@@ -92,7 +93,7 @@ app.MapPost("/realname/v2", (HttpRequest request) =>
 {
     var form = request.Form;
     var person = Person(form["cardNo"]);
-    bool isok = person != null && Text(person, "name") == form["realName"];
+    bool isok = Named(person, form["realName"]);
     return Results.Json(new
     {
         error_code = 0,
@@ -108,7 +109,7 @@ app.MapPost("/realname/v2", (HttpRequest request) =>
 bool ThreeFactors(string mobile, string name, string idcard)
 {
     var person = Person(idcard);
-    return person != null && Text(person, "name") == name && Text(person, "mobile") == mobile;
+    return Named(person, name) && Text(person, "mobile") == mobile;
 }
 
 // Mobile three-factor check v1: query mobile, name and idcard; result "0" when they belong together.
@@ -131,7 +132,7 @@ app.MapPost("/face-idcard/compare", (HttpRequest request) =>
 {
     var form = request.Form;
     var person = Person(form["idcard"]);
-    if (person == null || Text(person, "name") != form["name"])
+    if (!Named(person, form["name"]))
     {
         return Results.Json(new { code = 200, msg = "成功", data = new { incorrect = 101, score = 0, msg = "身份证号与姓名不一致" } });
     }
@@ -143,7 +144,7 @@ app.MapPost("/api-mall/api/face_id_card_yi_suo/check", (HttpRequest request) =>
 {
     var form = request.Form;
     var person = Person(form["idcard"]);
-    bool named = person != null && Text(person, "name") == form["name"];
+    bool named = Named(person, form["name"]);
     bool same = named && form["image"] == Text(person, "face");
     int resultCode = same ? 1001 : named ? 1002 : 1003;
     string msg = same ? "验证成功" : named ? "人像与身份证不一致" : "身份证号与姓名不一致";

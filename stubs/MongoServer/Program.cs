@@ -194,8 +194,7 @@ namespace MongoServer
                     case "insert":
                         foreach (BsonDocument document in command["documents"].AsBsonArray)
                         {
-                            if (!document.Contains("_id")) document.InsertAt(0, new BsonElement("_id", ObjectId.GenerateNewId()));
-                            documents.Add(document);
+                            documents.Add(WithId(document));
                         }
                         return Ok(new BsonDocument("n", command["documents"].AsBsonArray.Count));
                     case "find":
@@ -225,6 +224,12 @@ namespace MongoServer
             }
         }
 
+        private static BsonDocument WithId(BsonDocument document)
+        {
+            if (!document.Contains("_id")) document.InsertAt(0, new BsonElement("_id", ObjectId.GenerateNewId()));
+            return document;
+        }
+
         private static BsonDocument Update(List<BsonDocument> documents, BsonArray updates)
         {
             int matched = 0, modified = 0;
@@ -236,8 +241,7 @@ namespace MongoServer
                 if (!update.GetValue("multi", false).ToBoolean()) matches = matches.Take(1).ToList();
                 if (matches.Count == 0 && update.GetValue("upsert", false).ToBoolean())
                 {
-                    var document = Query.Apply(new BsonDocument(), update["u"].AsBsonDocument);
-                    if (!document.Contains("_id")) document.InsertAt(0, new BsonElement("_id", ObjectId.GenerateNewId()));
+                    var document = WithId(Query.Apply(new BsonDocument(), update["u"].AsBsonDocument));
                     documents.Add(document);
                     upserted.Add(new BsonDocument { { "index", index }, { "_id", document["_id"] } });
                 }

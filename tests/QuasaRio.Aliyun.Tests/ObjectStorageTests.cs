@@ -26,7 +26,9 @@ namespace QuasaRio.Aliyun.Tests
             }).GetRequiredService<IObjectStorage>();
         }
 
-        private byte[] Stored(string key) => ((MemoryStream)new OssClient(folder, "id", "secret").GetObject("files", key).Content).ToArray();
+        private OssClient Oss => new(folder, "id", "secret");
+
+        private byte[] Stored(string key) => ((MemoryStream)Oss.GetObject("files", key).Content).ToArray();
 
         [Fact]
         public async Task PutObjectStoresTheBytesAndReturnsTheAddress()
@@ -36,7 +38,7 @@ namespace QuasaRio.Aliyun.Tests
 
             Assert.Equal("A", Encoding.UTF8.GetString(Stored("docs/a.txt")));
             Assert.Equal("B", Encoding.UTF8.GetString(Stored($"shop/goods/{month}/b.txt")));
-            Assert.Null(new OssClient(folder, "id", "secret").GetObject("files", "docs/a.txt").Metadata.ContentDisposition);
+            Assert.Null(Oss.GetObject("files", "docs/a.txt").Metadata.ContentDisposition);
         }
 
         [Fact]
@@ -44,7 +46,7 @@ namespace QuasaRio.Aliyun.Tests
         {
             await storage.PutObject("docs/report.pdf", new byte[] { 1 }, "月报 1.pdf");
 
-            var stored = new OssClient(folder, "id", "secret").GetObject("files", "docs/report.pdf");
+            var stored = Oss.GetObject("files", "docs/report.pdf");
             Assert.Equal("attachment;filename=\"%e6%9c%88%e6%8a%a5+1.pdf\"", stored.Metadata.ContentDisposition);
         }
 
