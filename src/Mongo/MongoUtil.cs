@@ -143,7 +143,7 @@ namespace QuasaRio.Aliyun.Mongo
             if (!string.IsNullOrEmpty(jsonProject))
             {
                 //设置显示条
-                var stageP = new JsonPipelineStageDefinition<T, TResult>(jsonProject);
+                var stageP = new JsonPipelineStageDefinition<TResult, TResult>(jsonProject);
                 pipelines.Add(stageP);
             }
 

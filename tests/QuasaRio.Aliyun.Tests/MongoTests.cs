@@ -37,6 +37,11 @@ namespace QuasaRio.Aliyun.Tests
         public string Kind { get; set; }
     }
 
+    public class ShopView : BaseGeo
+    {
+        public string Name { get; set; }
+    }
+
     /// <summary>
     /// MongoUtil and BaseMongoRepository on the MongoDB stand-in server, through AddAliyun.
     /// </summary>
@@ -175,12 +180,13 @@ namespace QuasaRio.Aliyun.Tests
         {
             var option = new GeoOption { Center = new[] { 120.0, 30.0 }, MaxDistance = 20000 };
 
-            var (shops, total) = Shops().FindNear<Shop>(option, ",'query':{'Kind':'cafe'}", "{'$project':{'Name':1,'distance':1}}", 2, 1);
+            var (shops, total) = Shops().FindNear<ShopView>(option, ",'query':{'Kind':'cafe'}", "{'$project':{'Name':1,'loc':1,'distance':1}}", 2, 1);
 
             Assert.Equal(2, total);
             var shop = Assert.Single(shops);
             Assert.Equal("far", shop.Name);
-            Assert.Null(shop.Kind);
+            Assert.Equal(new[] { 120.1, 30.0 }, shop.loc.coordinates);
+            Assert.InRange(shop.distance, 9000, 10000);
         }
 
         [Fact]
