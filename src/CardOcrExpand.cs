@@ -16,7 +16,10 @@ namespace QuasaRio.Aliyun
         public static IServiceCollection AddCardOcr(this IServiceCollection services, Action<CardOcrOptions>? options = null)
         {
             // Configures CardOcrOptions on its own, not through AliyunOptions.
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             services.AddSingleton<ICardOcrService, CardOcrService>();
             return services;
         }

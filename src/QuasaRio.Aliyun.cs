@@ -44,7 +44,10 @@ namespace QuasaRio.Aliyun
         {
             // The same action fills one AliyunOptions object, and every singleton below reads its
             // own section from it.
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             services.AddHttpClient();
 
             // Each service here is a singleton, so it reads the options once, on first resolve.
@@ -131,7 +134,10 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddRabbitMQ(this IServiceCollection services, Action<RabbitMQOptions>? options = null)
         {
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             services.AddSingleton<IRabbitMQProducer, RabbitMQProducer>();
             return services;
         }
@@ -144,7 +150,10 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddRabbitMQMonitor<T>(this IServiceCollection services, Action<RabbitMQMonitorBackgroundServiceOptions>? options = null) where T : IRabbitMQMonitor
         {
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             // Transient, so the background service gets a fresh monitor each time it resolves one.
             // Calling this again with another T adds a second registration.
             services.AddTransient(typeof(IRabbitMQMonitor), typeof(T));
@@ -164,7 +173,10 @@ namespace QuasaRio.Aliyun
         {
             // The monitor is registered on the same collection that AddAliyun filled, so it can
             // depend on the core services.
-            aliyun.Service.Configure(options);
+            if (options != null)
+            {
+                aliyun.Service.Configure(options);
+            }
             aliyun.Service.AddTransient(typeof(IRocketMQMonitor), typeof(T));
             aliyun.Service.AddHostedService<RocketMQMonitorBackgroundService>();
             return aliyun;
@@ -182,7 +194,10 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddRealNameAuth(this IServiceCollection services, Action<RealNameAuthOptions>? options = null)
         {
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             // AddHttpClient registers IHttpClientFactory; calling it from several of these methods
             // is harmless.
             services.AddHttpClient();
@@ -203,7 +218,10 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddMobileTransferValidate(this IServiceCollection services, Action<MobileTransferOptions>? options = null)
         {
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             services.AddHttpClient();
             services.AddSingleton<IMobileTransferValidate, MobileTransferValidate>();
             return services;
@@ -219,7 +237,10 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddMobileTransferValidate2(this IServiceCollection services, Action<MobileTransferOptions>? options = null)
         {
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             services.AddHttpClient();
             // Same interface as AddMobileTransferValidate; the later registration wins when
             // resolving a single instance.
@@ -240,7 +261,10 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddRealNameAuthV2(this IServiceCollection services, Action<RealNameAuthOptions>? options = null)
         {
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             services.AddHttpClient();
             // Shares IRealNameAuth with AddRealNameAuth. Whichever is registered last is the one
             // that resolves.
@@ -256,7 +280,10 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddAFS2(this IServiceCollection services, Action<AFS2.AFSOptions>? options = null)
         {
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             services.AddHttpClient();
             // Lives in the AFS2 namespace, so it does not clash with the AFS.IAFS registered by
             // AddAliyun.
@@ -275,7 +302,10 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddLogistics(this IServiceCollection services, Action<LogisticsOptions>? options = null)
         {
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             services.AddHttpClient();
             services.AddSingleton<ILogistics, Logistics.Logistics>();
             return services;
@@ -291,7 +321,10 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddFaceIdCard(this IServiceCollection services, Action<Logistics.FaceIdCardOptions>? options = null)
         {
-            services.Configure(options);
+            if (options != null)
+            {
+                services.Configure(options);
+            }
             services.AddHttpClient();
             services.AddSingleton<IFaceIdCard, FaceIdCard.FaceIdCard>();
             return services;
