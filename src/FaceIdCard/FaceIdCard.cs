@@ -45,8 +45,8 @@ namespace QuasaRio.Aliyun.FaceIdCard
             FaceIdCardResult result = new FaceIdCardResult();
             using (HttpClient httpClient = _httpClientFactory.CreateClient())
             {
-                // The name, ID number and image data are written in full to the information log.
-                _logger.LogInformation($"人脸比对查询:[{name}][{idCard}][{url}][{images}]");
+                // The name, ID number and image data are kept out of the log.
+                _logger.LogInformation("人脸比对查询");
                 httpClient.DefaultRequestHeaders.Authorization =
                     new AuthenticationHeaderValue("APPCODE", _faceIdCardOptions.AppCode);
 

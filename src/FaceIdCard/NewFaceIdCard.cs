@@ -45,8 +45,8 @@ namespace QuasaRio.Aliyun.FaceIdCard
             // Each call takes its own client, so setting the auth header on it affects only this
             // request.
             using var httpClient = _httpClientFactory.CreateClient();
-            // logger 参数
-            _logger.LogInformation("人像比对_请求:[" + idCard + "][" + name + "][" + images + "][" + url + "]");
+            // 姓名、身份证号与人像不写入日志
+            _logger.LogInformation("人像比对_请求");
             // The service expects the scheme "APPCODE" followed by the app code.
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("APPCODE", _faceIdCardOptions.AppCode);
             // 设置请求参数

@@ -30,7 +30,7 @@ namespace QuasaRio.Aliyun.MobileTransfer
             // Starts as a failure with a default message, so any path that sets nothing still
             // reports failure.
             MobileTransferResult resultObj = new MobileTransferResult { ErrMsg = "实名校验失败" };
-            _logger.LogInformation($"聚美智数实名认证 参数 {mobile},{name},{idcard}");
+            _logger.LogInformation("聚美智数实名认证");
             using (var httpClient = _httpClientFactory.CreateClient())
             {
                 try
@@ -54,7 +54,7 @@ namespace QuasaRio.Aliyun.MobileTransfer
                     ret.Headers.TryGetValues("X-Ca-Error-Message", out var CaErrorMessage);
                     // GetHashCode on the status enum logs its numeric value, e.g. 403 for
                     // Forbidden.
-                    _logger.LogInformation($"聚美智数实名认证 参数 {mobile},{name},{idcard} 状态码 {ret.StatusCode.GetHashCode()} {RequestId?.FirstOrDefault()} {CaErrorCode?.FirstOrDefault()} {CaErrorMessage?.FirstOrDefault()} 返回 {content}");
+                    _logger.LogInformation($"聚美智数实名认证 状态码 {ret.StatusCode.GetHashCode()} {RequestId?.FirstOrDefault()} {CaErrorCode?.FirstOrDefault()} {CaErrorMessage?.FirstOrDefault()} 返回 {content}");
                     if (ret.StatusCode == HttpStatusCode.OK)
                     {
                         JToken jToken = JToken.Parse(content);
@@ -97,7 +97,7 @@ namespace QuasaRio.Aliyun.MobileTransfer
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogError(ex, $"聚美智数实名认证 参数 {mobile},{name},{idcard} 请求异常：{ex.ToString()}");
+                    _logger.LogError(ex, $"聚美智数实名认证 请求异常：{ex.ToString()}");
                     resultObj.IsSuccess = false;
                     resultObj.ErrMsg = "校验接口异常:" + ex.Message;
                 }

@@ -27,7 +27,7 @@ namespace QuasaRio.Aliyun.RealName
             RealNameResult ret = new RealNameResult();
             using (var httpClient=httpClientFactory.CreateClient())
             {
-                logger.LogInformation("VerifyIDCard:[" + idno + "]:[" + name + "]");
+                logger.LogInformation("VerifyIDCard");
                 // The header is set on the client created for this call only, so concurrent calls
                 // never share it.
                 httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("APPCODE", realNameAuthOptions.AppCode);
@@ -41,10 +41,10 @@ namespace QuasaRio.Aliyun.RealName
                 // the response text.
                 var postRet = await httpClient.PostAsync(realNameAuthOptions.ApiUrl,formContent);
                     var strRet = await postRet.Content.ReadAsStringAsync();
-                logger.LogInformation("VerifyIDCard:[" + idno + "]:[" + name + "]:请求返回:"+strRet);
+                logger.LogInformation("VerifyIDCard:请求返回:"+strRet);
                 if (!postRet.IsSuccessStatusCode)
                 {
-                    logger.LogError("VerifyIDCard:[" + idno + "]:[" + name + "]:请求失败:" + strRet);
+                    logger.LogError("VerifyIDCard:请求失败:" + strRet);
                     // Any non-success status throws; a call that returns normally always carries a
                     // parsed response, whose RespCode decides whether the check passed.
                     throw new Exception("VerifyIDCard请求失败");

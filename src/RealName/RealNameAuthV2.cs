@@ -31,7 +31,7 @@ namespace QuasaRio.Aliyun.RealName
             var ret = new RealNameResult();
             using (var httpClient = _httpClientFactory.CreateClient())
             {
-                _logger.LogInformation("VerifyIDCard:[" + idno + "]:[" + name + "]");
+                _logger.LogInformation("VerifyIDCard");
                 httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("APPCODE", _realNameAuthOptions.AppCode);
 
                 var formContent = new System.Net.Http.FormUrlEncodedContent(new List<KeyValuePair<string, string>>
@@ -41,10 +41,10 @@ namespace QuasaRio.Aliyun.RealName
                 });
                 var postRet = await httpClient.PostAsync(_realNameAuthOptions.ApiUrl, formContent);
                 var strRet = await postRet.Content.ReadAsStringAsync();
-                _logger.LogInformation("VerifyIDCard:[" + idno + "]:[" + name + "]:请求返回:" + strRet);
+                _logger.LogInformation("VerifyIDCard:请求返回:" + strRet);
                 if (!postRet.IsSuccessStatusCode)
                 {
-                    _logger.LogError("VerifyIDCard:[" + idno + "]:[" + name + "]:请求失败:" + strRet);
+                    _logger.LogError("VerifyIDCard:请求失败:" + strRet);
                     throw new Exception("VerifyIDCard请求失败");
                 }
                 // An empty body with a success status still counts as a failed check rather than a

@@ -1,5 +1,7 @@
+using System.Collections.Concurrent;
 using System.Text;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using QuasaRio.Aliyun.FaceIdCard;
 using QuasaRio.Aliyun.Logistics;
 using QuasaRio.Aliyun.Market;
@@ -56,10 +58,23 @@ namespace QuasaRio.Aliyun.Tests
             }
         }
 
-        private ServiceProvider Services(bool v2 = false, string appCode = MarketServer.AppCode)
+        /// <summary>
+        /// Keeps every message that the services log.
+        /// </summary>
+        private class Captured : ILoggerProvider, ILogger
+        {
+            public readonly ConcurrentQueue<string> Messages = new();
+            public ILogger CreateLogger(string categoryName) => this;
+            public IDisposable BeginScope<TState>(TState state) => null;
+            public bool IsEnabled(LogLevel logLevel) => true;
+            public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter) => Messages.Enqueue(formatter(state, exception));
+            public void Dispose() { }
+        }
+
+        private ServiceProvider Services(bool v2 = false, string appCode = MarketServer.AppCode, ILoggerProvider log = null)
         {
             var services = new ServiceCollection();
-            services.AddLogging();
+            services.AddLogging(b => { if (log != null) b.AddProvider(log); });
             services.AddAliyun(o => { o.ViolationQueryOptions = new ViolationQueryOptions { AppCode = appCode }; o.OcrIDCardOptions = new OcrIDCardOptions { AppCode = appCode }; });
             services.AddLogistics(o => { o.ApiUrl = server.Url; o.AppCode = appCode; });
             services.AddFaceIdCard(o => { o.ApiUrl = server.Url; o.LifeCheckApiUrl = server.Url; o.AppCode = appCode; });
@@ -150,6 +165,19 @@ namespace QuasaRio.Aliyun.Tests
 
             Assert.True(result.IsPass);
             Assert.Equal("验证成功", result.Message);
+        }
+
+        [Fact]
+        public async Task TheFaceAndMobileChecksKeepTheNameIdNumberAndFaceOutOfTheLogs()
+        {
+            var log = new Captured();
+
+            await Services(log: log).GetRequiredService<IFaceIdCard>().Compare("张三", IdNumber, "", "face:zhangsan");
+            await NewFaceIdCard(Services(log: log)).Compare("张三", IdNumber, "", "face:zhangsan");
+            await Services(v2: true, log: log).GetRequiredService<IMobileTransferValidate>().Validate("13800000001", "张三", IdNumber);
+
+            Assert.NotEmpty(log.Messages);
+            Assert.DoesNotContain(log.Messages, m => m.Contains(IdNumber) || m.Contains("张三") || m.Contains("face:zhangsan"));
         }
 
         [Fact]
