@@ -14,7 +14,16 @@ namespace QuasaRio.Aliyun.Storage
     /// </summary>
     public static class ObjectStorageExpand
     {
-
+        /// <summary>
+        /// Splits a query into its x-oss-process parameter, as "?x-oss-process=...", and the other
+        /// parameters, each led by "&amp;" and kept as they are.
+        /// </summary>
+        private static (string process, string others) SplitQuery(string query)
+        {
+            var parameters = query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries);
+            return (string.Concat(parameters.Where(p => p.StartsWith("x-oss-process=")).Take(1).Select(p => "?" + p)),
+                string.Concat(parameters.Where(p => !p.StartsWith("x-oss-process=")).Select(p => "&" + p)));
+        }
 
         /// <summary>
         /// 对图片缩放处理
@@ -39,14 +48,16 @@ namespace QuasaRio.Aliyun.Storage
 
             if (!string.IsNullOrEmpty(newUri.Query))
             {
-                // Strips the existing query so that the processing chain can be rebuilt.
+                // Strips the existing query so that the processing chain can be rebuilt; its other
+                // parameters are put back after the chain.
                 newUrl = url.Replace(newUri.Query, "");
             }
 
             // The existing image chain is split into steps so that other steps survive. For
             // "a.jpg?x-oss-process=image/crop,w_10/resize,h_100", the steps are "crop,w_10" and
             // "resize,h_100".
-            var queryList = newUri.Query.Replace("?x-oss-process=image/", "")
+            var (process, others) = SplitQuery(newUri.Query);
+            var queryList = process.Replace("?x-oss-process=image/", "")
                 .Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries)
                 .ToList();
 
@@ -62,7 +73,7 @@ namespace QuasaRio.Aliyun.Storage
             // "image/crop,w_10/resize,m_lfit,h_200,w_200", so it runs after the other steps.
             queryList.Add($"resize,m_{zoomType.ToString().ToLower()},h_{h},w_{w}");
 
-            return newUrl + "?x-oss-process=image/" + string.Join("/", queryList);
+            return newUrl + "?x-oss-process=image/" + string.Join("/", queryList) + others;
         }
 
         /// <summary>
@@ -85,7 +96,8 @@ namespace QuasaRio.Aliyun.Storage
             }
 
             // Same rebuild as ImageZoom; every step other than crop is kept in its original order.
-            var queryList = newUri.Query.Replace("?x-oss-process=image/", "")
+            var (process, others) = SplitQuery(newUri.Query);
+            var queryList = process.Replace("?x-oss-process=image/", "")
                 .Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries)
                 .ToList();
 
@@ -100,7 +112,7 @@ namespace QuasaRio.Aliyun.Storage
             // chain.
             queryList.Add($"crop,w_{w},h_{h},x_{x},y_{y}");
 
-            return newUrl + "?x-oss-process=image/" + string.Join("/", queryList);
+            return newUrl + "?x-oss-process=image/" + string.Join("/", queryList) + others;
 
         }
 
@@ -124,7 +136,8 @@ namespace QuasaRio.Aliyun.Storage
                 newUrl = url.Replace(newUri.Query, "");
             }
 
-            var queryList = newUri.Query.Replace("?x-oss-process=image/", "")
+            var (process, others) = SplitQuery(newUri.Query);
+            var queryList = process.Replace("?x-oss-process=image/", "")
                 .Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries)
                 .ToList();
 
@@ -138,7 +151,7 @@ namespace QuasaRio.Aliyun.Storage
             // The gravity value is the enum member name exactly as declared.
             queryList.Add($"crop,w_{w},h_{h},x_{x},y_{y},g_{tailorType.ToString()}");
 
-            return newUrl + "?x-oss-process=image/" + string.Join("/", queryList);
+            return newUrl + "?x-oss-process=image/" + string.Join("/", queryList) + others;
 
         }
 
@@ -161,7 +174,8 @@ namespace QuasaRio.Aliyun.Storage
                 newUrl = url.Replace(newUri.Query, "");
             }
 
-            var queryList = newUri.Query.Replace("?x-oss-process=image/", "")
+            var (process, others) = SplitQuery(newUri.Query);
+            var queryList = process.Replace("?x-oss-process=image/", "")
                 .Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries)
                 .ToList();
 
@@ -175,7 +189,7 @@ namespace QuasaRio.Aliyun.Storage
             // Any earlier rotate step is replaced, and the angle is appended last.
             queryList.Add($"rotate,{angle}");
 
-            return newUrl + "?x-oss-process=image/" + string.Join("/", queryList);
+            return newUrl + "?x-oss-process=image/" + string.Join("/", queryList) + others;
 
         }
 
@@ -204,7 +218,8 @@ namespace QuasaRio.Aliyun.Storage
             }
 
             // Video processing uses the "video/" prefix; an "image/" chain is not recognised here.
-            var queryList = newUri.Query.Replace("?x-oss-process=video/", "")
+            var (process, others) = SplitQuery(newUri.Query);
+            var queryList = process.Replace("?x-oss-process=video/", "")
                 .Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries)
                 .ToList();
 
@@ -219,7 +234,7 @@ namespace QuasaRio.Aliyun.Storage
             // as given.
             queryList.Add($"snapshot,t_{time},f_{imageType},w_{w},h_{h}");
 
-            return newUrl + "?x-oss-process=video/" + string.Join("/", queryList);
+            return newUrl + "?x-oss-process=video/" + string.Join("/", queryList) + others;
         }
 
 

@@ -13,6 +13,7 @@ namespace QuasaRio.Aliyun.Tests
         {
             Assert.Equal(Plain + "?x-oss-process=image/resize,m_lfit,h_200,w_300", Plain.ImageZoom(300, 200));
             Assert.Equal(Plain + "?x-oss-process=image/crop,w_10,h_10,x_0,y_0/rotate,90/resize,m_fixed,h_20,w_30", Chained.ImageZoom(30, 20, ImageZoomType.Fixed));
+            Assert.Equal(Plain + "?x-oss-process=image/resize,m_lfit,h_200,w_300&v=2&Signature=a%2Fb", (Plain + "?v=2&x-oss-process=image/resize,h_100&Signature=a%2Fb").ImageZoom(300, 200));
         }
 
         [Fact]
