@@ -43,9 +43,8 @@ namespace QuasaRio.Aliyun.Logistics
                 httpClient.DefaultRequestHeaders.Authorization =
                     new AuthenticationHeaderValue("APPCODE", _logisticsOptions.AppCode);
 
-                // Query values are inserted without URL encoding, so characters such as & or # in
-                // expName change the request.
-                var responseMessage = await httpClient.GetAsync($"{_logisticsOptions.ApiUrl}/showapi_expressList?expName={expName}&maxSize={maxSize}&page={page}");
+                // expName is URL encoded, so characters such as & or # in it stay in the value.
+                var responseMessage = await httpClient.GetAsync($"{_logisticsOptions.ApiUrl}/showapi_expressList?expName={HttpUtility.UrlEncode(expName)}&maxSize={maxSize}&page={page}");
                 var stringResults = await responseMessage.Content.ReadAsStringAsync();
                 if (!responseMessage.IsSuccessStatusCode)
                 {
@@ -105,9 +104,9 @@ namespace QuasaRio.Aliyun.Logistics
                 httpClient.DefaultRequestHeaders.Authorization =
                     new AuthenticationHeaderValue("APPCODE", _logisticsOptions.AppCode);
 
-                // Parameters are not URL encoded; the phone number is also written to the
-                // information log above.
-                var responseMessage = await httpClient.GetAsync($"{_logisticsOptions.ApiUrl}/showapi_expInfo?com={company}&nu={nu}&phone={phone}&callback_url={callback_url}");
+                // Parameters are URL encoded; the phone number is also written to the information
+                // log above.
+                var responseMessage = await httpClient.GetAsync($"{_logisticsOptions.ApiUrl}/showapi_expInfo?com={HttpUtility.UrlEncode(company)}&nu={HttpUtility.UrlEncode(nu)}&phone={HttpUtility.UrlEncode(phone)}&callback_url={HttpUtility.UrlEncode(callback_url)}");
                 var stringResults = await responseMessage.Content.ReadAsStringAsync();
                 _logger.LogInformation($"物流轨迹查询结果:[{stringResults}]");
                 if (!responseMessage.IsSuccessStatusCode)

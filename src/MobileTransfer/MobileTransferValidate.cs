@@ -49,9 +49,8 @@ namespace QuasaRio.Aliyun.MobileTransfer
                 {
                     httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("APPCODE", _mobileTransferOptions.Value.AppCode);
 
-                    // The values are placed into the query string as they are, without URL
-                    // encoding.
-                    var ret = await httpClient.GetAsync($"{_mobileTransferOptions.Value.ApiUrl}?mobile={mobile}&name={name}&idcard={idcard}");
+                    // The values are URL encoded into the query string.
+                    var ret = await httpClient.GetAsync($"{_mobileTransferOptions.Value.ApiUrl}?mobile={System.Web.HttpUtility.UrlEncode(mobile)}&name={System.Web.HttpUtility.UrlEncode(name)}&idcard={System.Web.HttpUtility.UrlEncode(idcard)}");
                     string result = await ret.Content.ReadAsStringAsync();
                     _logger.LogInformation("MobileTransferValidate:" + result);
 
