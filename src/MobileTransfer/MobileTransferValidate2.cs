@@ -84,7 +84,7 @@ namespace QuasaRio.Aliyun.MobileTransfer
                     else if (ret.StatusCode == HttpStatusCode.Forbidden || ret.StatusCode == HttpStatusCode.InternalServerError)
                     {
                         resultObj.IsSuccess = false;
-                        resultObj.ErrMsg = CaErrorMessage?.FirstOrDefault();
+                        resultObj.ErrMsg = CaErrorMessage?.FirstOrDefault() ?? resultObj.ErrMsg;
                     }
                     else
                     {

@@ -150,9 +150,9 @@ namespace QuasaRio.Aliyun.Mongo
             var pipCategory = new PipelineStagePipelineDefinition<T, TResult>(pipelines);
             var aggCategory = mongoCollection.Aggregate(pipCategory);
             List<TResult> resTemp = new List<TResult>();
-            if (aggCategory.MoveNext())
+            while (aggCategory.MoveNext())
             {
-                resTemp = aggCategory.Current.ToList();
+                resTemp.AddRange(aggCategory.Current);
             }
 
             string jsonCount = "{$group:{_id : null, total:{ $sum: 1 }}}";
@@ -243,7 +243,8 @@ namespace QuasaRio.Aliyun.Mongo
         /// </summary>
         public virtual bool Replace(Expression<Func<T, bool>> filter, T t, ReplaceOptions replace = null)
         {
-            return mongoCollection.ReplaceOne(filter, t, replace).IsAcknowledged;
+            var result = mongoCollection.ReplaceOne(filter, t, replace);
+            return result.IsAcknowledged && (result.MatchedCount > 0 || result.UpsertedId != null);
         }
 
         /// <summary>

@@ -38,8 +38,8 @@ namespace QuasaRio.Aliyun.OCR.CardOcrService
         private readonly Client client;
 
         /// <summary>
-        /// If client creation throws, the error is only logged and client stays null. Each later
-        /// call then fails with a NullReferenceException, which is logged and rethrown.
+        /// If client creation throws, the error is logged and rethrown, so the service is not built
+        /// without a client.
         /// </summary>
         public CardOcrService(IOptions<CardOcrOptions> options, ILogger<CardOcrService> logger)
         {
@@ -57,6 +57,7 @@ namespace QuasaRio.Aliyun.OCR.CardOcrService
             catch (System.Exception e)
             {
                 logger.LogError(e, "阿里云OCR识别 初始化客户端异常");
+                throw;
             }
         }
         /// <summary>
