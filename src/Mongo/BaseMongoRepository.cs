@@ -16,7 +16,7 @@ namespace QuasaRio.Aliyun.Mongo
         {
             get
             {
-                return _httpContextAccessor.HttpContext.User.Claims.FirstOrDefault(p => p.Type == "Expand")?.Value;
+                return _httpContextAccessor.HttpContext?.User.Claims.FirstOrDefault(p => p.Type == "Expand")?.Value;
             }
         }
 

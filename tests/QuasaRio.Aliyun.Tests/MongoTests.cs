@@ -168,11 +168,15 @@ namespace QuasaRio.Aliyun.Tests
         [Fact]
         public void FindNearGivesTheRecordsWithinTheDistanceNearestFirst()
         {
-            var (shops, total) = Shops().FindNear<Shop>(120.0, 30.0, 2000, "", 1, 10);
+            var repository = Shops();
+            var (shops, total) = repository.FindNear<Shop>(120.0, 30.0, 2000, "", 1, 10);
 
             Assert.Equal(2, total);
             Assert.Equal(new[] { "near", "middle" }, shops.Select(s => s.Name));
             Assert.InRange(shops[0].distance, 90, 110);
+            // Outside a request, as in a background service, there is no HttpContext.
+            services.GetRequiredService<IHttpContextAccessor>().HttpContext = null;
+            Assert.Equal(2, repository.FindNear<Shop>(120.0, 30.0, 2000, "", 1, 10).Item2);
         }
 
         [Fact]
