@@ -16,7 +16,7 @@ namespace QuasaRio.Aliyun.MNS
         /// <param name="MaximumMessageSize">消息最大长度</param>
         /// <param name="MessageRetentionPeriod">消息在队列中的生命周期</param>
         /// <param name="PollingWaitSeconds">消费者获取消息的长轮询等待时间</param>
-        Task CreateQueue(string QueueName, uint VisibilityTimeout = 30, uint MaximumMessageSize = 65536, uint MessageRetentionPeriod = 345600, uint PollingWaitSeconds = 30);
+        Task<bool> CreateQueue(string QueueName, uint VisibilityTimeout = 30, uint MaximumMessageSize = 65536, uint MessageRetentionPeriod = 345600, uint PollingWaitSeconds = 30);
 
         /// <summary>
         /// 发送消息
@@ -44,13 +44,13 @@ namespace QuasaRio.Aliyun.MNS
         /// </summary>
         /// <param name="QueueName">队列名称</param>
         /// <param name="ReceiptHandle">消息句柄</param>
-        Task DeleteMessage(string QueueName, string ReceiptHandle);
+        Task<bool> DeleteMessage(string QueueName, string ReceiptHandle);
 
         /// <summary>
         /// 删除队列
         /// </summary>
         /// <param name="deleteQueueRequest">删除请求</param>
-        Task DeleteQueue(DeleteQueueRequest deleteQueueRequest);
+        Task<bool> DeleteQueue(DeleteQueueRequest deleteQueueRequest);
 
         /// <summary>
         /// 获取原生队列
@@ -68,20 +68,20 @@ namespace QuasaRio.Aliyun.MNS
         /// 创建主题，为空时使用配置的TopicName
         /// </summary>
         /// <param name="TopicName">主题名称</param>
-        Task CreateTopic(string TopicName = "");
+        Task<bool> CreateTopic(string TopicName = "");
 
         /// <summary>
         /// 删除主题，为空时使用配置的TopicName
         /// </summary>
         /// <param name="TopicName">主题名称</param>
-        Task DeleteTopic(string TopicName = "");
+        Task<bool> DeleteTopic(string TopicName = "");
 
         /// <summary>
         /// 发布主题消息，为空时使用配置的TopicName
         /// </summary>
         /// <param name="MessageBody">消息内容</param>
         /// <param name="TopicName">主题名称</param>
-        Task PublishMessage(string MessageBody, string TopicName = "");
+        Task<bool> PublishMessage(string MessageBody, string TopicName = "");
 
         /// <summary>
         /// 订阅主题，消息推送到指定队列
@@ -91,6 +91,6 @@ namespace QuasaRio.Aliyun.MNS
         /// <param name="Region">地域</param>
         /// <param name="AccountId">账号Id</param>
         /// <param name="TopicName">主题名称</param>
-        Task Subscribe(string SubscriptionName, string QueueName, string Region = "cn-hangzhou", string AccountId = "0000000000000000", string TopicName = "");
+        Task<bool> Subscribe(string SubscriptionName, string QueueName, string Region = "cn-hangzhou", string AccountId = "0000000000000000", string TopicName = "");
     }
 }

@@ -32,7 +32,7 @@ namespace QuasaRio.Aliyun.MNS
         /// <param name="MaximumMessageSize">消息最大长度</param>
         /// <param name="MessageRetentionPeriod">消息在队列中的生命周期</param>
         /// <param name="PollingWaitSeconds">消费者获取消息的长轮询等待时间</param>
-        public Task CreateQueue(string QueueName, uint VisibilityTimeout = 30, uint MaximumMessageSize = 65536, uint MessageRetentionPeriod = 345600, uint PollingWaitSeconds = 30)
+        public Task<bool> CreateQueue(string QueueName, uint VisibilityTimeout = 30, uint MaximumMessageSize = 65536, uint MessageRetentionPeriod = 345600, uint PollingWaitSeconds = 30)
         {
             var createQueueRequest = new CreateQueueRequest
             {
@@ -52,8 +52,6 @@ namespace QuasaRio.Aliyun.MNS
             catch (MNSException me)
             {
                 Logs.LogError(me, $"创建队列出错,ErrorCode: {me.ErrorCode}");
-                // The declared type is plain Task, so callers must cast to Task<bool> to read this
-                // flag.
                 return Task.FromResult(false);
             }
             catch (Exception ex)
@@ -150,7 +148,7 @@ namespace QuasaRio.Aliyun.MNS
             }
         }
 
-        public Task DeleteMessage(string QueueName, string ReceiptHandle)
+        public Task<bool> DeleteMessage(string QueueName, string ReceiptHandle)
         {
             try
             {
@@ -172,7 +170,7 @@ namespace QuasaRio.Aliyun.MNS
             return Task.FromResult(true);
         }
 
-        public Task DeleteQueue(DeleteQueueRequest deleteQueueRequest)
+        public Task<bool> DeleteQueue(DeleteQueueRequest deleteQueueRequest)
         {
             try
             {
@@ -216,7 +214,7 @@ namespace QuasaRio.Aliyun.MNS
             }
             return client.GetNativeTopic(TopicName);
         }
-        public Task CreateTopic(string TopicName = "")
+        public Task<bool> CreateTopic(string TopicName = "")
         {
             if (string.IsNullOrEmpty(TopicName))
             {
@@ -240,7 +238,7 @@ namespace QuasaRio.Aliyun.MNS
             return Task.FromResult(true);
         }
 
-        public Task DeleteTopic(string TopicName = "")
+        public Task<bool> DeleteTopic(string TopicName = "")
         {
             if (string.IsNullOrEmpty(TopicName))
             {
@@ -260,7 +258,7 @@ namespace QuasaRio.Aliyun.MNS
             return Task.FromResult(true);
         }
 
-        public Task PublishMessage(string MessageBody, string TopicName = "")
+        public Task<bool> PublishMessage(string MessageBody, string TopicName = "")
         {
             try
             {
@@ -287,7 +285,7 @@ namespace QuasaRio.Aliyun.MNS
         /// acs:mns:cn-hangzhou:&lt;AccountId&gt;:queues/orders. Region and AccountId must match the
         /// queue's real account or messages will not arrive.
         /// </summary>
-        public Task Subscribe(string SubscriptionName, string QueueName, string Region = "cn-hangzhou", string AccountId = "0000000000000000", string TopicName = "")
+        public Task<bool> Subscribe(string SubscriptionName, string QueueName, string Region = "cn-hangzhou", string AccountId = "0000000000000000", string TopicName = "")
         {
             try
             {

@@ -18,7 +18,7 @@ namespace QuasaRio.Aliyun.Tests
         [Fact]
         public async Task AQueueSendsReceivesAndDeletesMessages()
         {
-            Assert.True(await (Task<bool>)mns.CreateQueue("orders"));
+            Assert.True(await mns.CreateQueue("orders"));
             Assert.True(await mns.SendMessag("orders", "first"));
             Assert.True(await mns.SendMessag("orders", "second"));
 
@@ -27,7 +27,7 @@ namespace QuasaRio.Aliyun.Tests
 
             Assert.Equal("first", deleted.Message.Body);
             Assert.Equal("second", kept.Message.Body);
-            Assert.True(await (Task<bool>)mns.DeleteMessage("orders", kept.Message.ReceiptHandle));
+            Assert.True(await mns.DeleteMessage("orders", kept.Message.ReceiptHandle));
             Assert.Null(mns.ReceiveMessage("orders", 1));
         }
 
@@ -42,18 +42,18 @@ namespace QuasaRio.Aliyun.Tests
             var again = mns.ReceiveMessage("slow", 3);
 
             Assert.Equal(first.Message.Id, again.Message.Id);
-            Assert.False(await (Task<bool>)mns.DeleteMessage("slow", first.Message.ReceiptHandle));
-            Assert.True(await (Task<bool>)mns.DeleteMessage("slow", again.Message.ReceiptHandle));
+            Assert.False(await mns.DeleteMessage("slow", first.Message.ReceiptHandle));
+            Assert.True(await mns.DeleteMessage("slow", again.Message.ReceiptHandle));
         }
 
         [Fact]
         public async Task ATopicDeliversToTheSubscribedQueue()
         {
             await mns.CreateQueue("inbox");
-            Assert.True(await (Task<bool>)mns.CreateTopic());
-            Assert.True(await (Task<bool>)mns.Subscribe("inbox-sub", "inbox"));
+            Assert.True(await mns.CreateTopic());
+            Assert.True(await mns.Subscribe("inbox-sub", "inbox"));
 
-            Assert.True(await (Task<bool>)mns.PublishMessage("published"));
+            Assert.True(await mns.PublishMessage("published"));
 
             Assert.Equal("published", mns.ReceiveMessage("inbox", 1).Message.Body);
         }
@@ -64,11 +64,11 @@ namespace QuasaRio.Aliyun.Tests
             await mns.CreateQueue("empty");
             Assert.Null(mns.ReceiveMessage("empty", 1));
 
-            Assert.True(await (Task<bool>)mns.DeleteQueue(new DeleteQueueRequest("empty")));
+            Assert.True(await mns.DeleteQueue(new DeleteQueueRequest("empty")));
             Assert.False(await mns.SendMessag("empty", "lost"));
             Assert.Null(await mns.ReceiveMessage("never-created"));
-            Assert.True(await (Task<bool>)mns.DeleteTopic());
-            Assert.False(await (Task<bool>)mns.PublishMessage("lost"));
+            Assert.True(await mns.DeleteTopic());
+            Assert.False(await mns.PublishMessage("lost"));
         }
     }
 }
