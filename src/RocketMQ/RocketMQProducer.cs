@@ -3,6 +3,7 @@ using Aliyun.MQ.Model;
 using Aliyun.MQ.Util;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using System.Collections.Concurrent;
 using Newtonsoft.Json;
 namespace QuasaRio.Aliyun.RocketMQ
 {
@@ -16,10 +17,10 @@ namespace QuasaRio.Aliyun.RocketMQ
         private List<RocketMQOptions>? RocketMQOptions;
         private readonly ILogger<RocketMQProducer> logger;
         /// <summary>
-        /// Producers are cached by name, so each configuration builds its client only once for the
-        /// life of this singleton.
+        /// Producers are cached by name, so each configuration keeps one client for the life of
+        /// this singleton, also when several threads publish at once.
         /// </summary>
-        private Dictionary<string, MQProducer> Producer = new Dictionary<string, MQProducer>();
+        private ConcurrentDictionary<string, MQProducer> Producer = new ConcurrentDictionary<string, MQProducer>();
 
         public RocketMQProducer(ILogger<RocketMQProducer> _logger, IOptions<AliyunOptions> _options)
         {
@@ -39,8 +40,7 @@ namespace QuasaRio.Aliyun.RocketMQ
             {
                 MQProducer producer = new MQClient(_RocketMQOptions.AccessKeyId, _RocketMQOptions.SecretAccessKey, _RocketMQOptions.Endpoint)
                       .GetProducer(_RocketMQOptions.InstanceId, _RocketMQOptions.TopicName);
-                Producer.Add(name, producer);
-                return producer;
+                return Producer.GetOrAdd(name, producer);
             }
             // An unknown name throws instead of falling back to another queue.
             throw new Exception("RocketMQOptions配置信息不存在");
