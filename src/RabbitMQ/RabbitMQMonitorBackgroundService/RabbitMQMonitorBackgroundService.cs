@@ -25,7 +25,7 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
         IServiceProvider serviceProvider;
         IConnection connection;
         Dictionary<int, IModel> channel;
-        Dictionary<int, RabbitMQMonitorOptions> monitorOptions;
+        ConcurrentDictionary<int, RabbitMQMonitorOptions> monitorOptions;
         public RabbitMQMonitorBackgroundService(IOptions<RabbitMQMonitorBackgroundServiceOptions> options, ILogger<RabbitMQMonitorBackgroundService> _logger, IServiceProvider _serviceProvider)
         {
             this.logger = _logger;
@@ -40,7 +40,7 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
             factory.Port = rabbitMQMonitorBackgroundServiceOptions.RabbitMQOptions.Port;
             connection = factory.CreateConnection();
             channel = new Dictionary<int, IModel>();
-            monitorOptions = new Dictionary<int, RabbitMQMonitorOptions>();
+            monitorOptions = new ConcurrentDictionary<int, RabbitMQMonitorOptions>();
         }
         private IModel CreateConsumerChannel(string exchange,string _queueName)
         {
@@ -111,7 +111,7 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
                 // Registration has to come before BasicConsume, because deliveries can start as
                 // soon as consuming begins.
                 channel.Add(curChannel.ChannelNumber, curChannel);
-                monitorOptions.Add(curChannel.ChannelNumber, item);
+                monitorOptions.TryAdd(curChannel.ChannelNumber, item);
                 curChannel.BasicConsume(queue: item.QueueName, autoAck: false, consumer: consumer);
             }
             logger.LogInformation("消息队列已启动消息监听:"+ JsonConvert.SerializeObject(this.rabbitMQMonitorBackgroundServiceOptions));
