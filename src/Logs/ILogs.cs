@@ -37,5 +37,11 @@ namespace QuasaRio.Aliyun.Logs
         /// <param name="content">内容</param>
         /// <param name="exception">异常</param>
         void Error(string module, string content, Exception exception);
+
+        /// <summary>
+        /// 写入一条信息日志到默认日志库
+        /// </summary>
+        /// <param name="content">内容</param>
+        void Info(string content);
     }
 }

@@ -78,5 +78,14 @@ namespace QuasaRio.Aliyun.Logs
             var logger = new AliyunLogger(Client, string.Empty, module, new LogsOptions { LogStore = logsOptions.LogStore }, null, new LoggerExternalScopeProvider());
             logger.Log(LogLevel.Error, default, content, exception, (state, _) => state);
         }
+
+        /// <summary>
+        /// Writes one Information entry to the default LogStore, as Error does.
+        /// </summary>
+        public void Info(string content)
+        {
+            var logger = new AliyunLogger(Client, string.Empty, string.Empty, new LogsOptions { LogStore = logsOptions.LogStore }, null, new LoggerExternalScopeProvider());
+            logger.Log(LogLevel.Information, default, content, null, (state, _) => state);
+        }
     }
 }

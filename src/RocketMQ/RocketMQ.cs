@@ -18,9 +18,9 @@ namespace QuasaRio.Aliyun.RocketMQ
 
         public RocketMQ(ILogs logs, IOptions<AliyunOptions> options)
         {
-            RocketMQOptions = options.Value.RocketMQOptions;
+            RocketMQOptions = options.Value.RocketMQOptions.First();
 
-            Client = new MQClient(RocketMQOptions.AccessKeyId, RocketMQOptions.AccessKeySecret, RocketMQOptions.Endpoint);
+            Client = new MQClient(RocketMQOptions.AccessKeyId, RocketMQOptions.SecretAccessKey, RocketMQOptions.Endpoint);
             Logs = logs;
         }
 

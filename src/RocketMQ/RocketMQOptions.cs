@@ -17,5 +17,9 @@ namespace QuasaRio.Aliyun.RocketMQ
         /// Passed with TopicName when the producer is created.
         /// </summary>
         public string InstanceId { get; set; }
+        /// <summary>
+        /// 消费组ID, passed when a consumer is created.
+        /// </summary>
+        public string? GroupId { get; set; }
     }
 }

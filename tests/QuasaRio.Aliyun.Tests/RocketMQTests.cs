@@ -88,5 +88,22 @@ namespace QuasaRio.Aliyun.Tests
             var error = Assert.Throws<Exception>(() => producer.PublishMessage(new TopicMessage("x", "created"), "missing"));
             Assert.Equal("RocketMQOptions配置信息不存在", error.Message);
         }
+
+        [Fact]
+        public async Task TheOlderRocketMQClassPublishesToItsGroupsConsumerAndLogsTheId()
+        {
+            string folder = Support.TempFolder();
+            var services = Support.Aliyun(o => { Configure(o); o.RocketMQOptions[0].GroupId = "GID_older"; },
+                s => s.AddAliyunLogs(o => { o.Endpoint = folder; o.Project = "app"; o.LogStore = "main"; }));
+            var rocketMQ = ActivatorUtilities.CreateInstance<RocketMQ.RocketMQ>(services);
+
+            string id = await rocketMQ.PublishMessage(7, "body");
+
+            var message = Assert.Single((await rocketMQ.GetConsumer("7")).ConsumeMessage(1, 1));
+            Assert.Equal(id, message.Id);
+            var logged = await services.GetRequiredService<Logs.ILogs>().GetLogs(DateTimeOffset.Now.AddMinutes(-1), DateTimeOffset.Now.AddMinutes(1), "", false, 0, 10);
+            Assert.Equal("Information", Assert.Single(logged)["level"]);
+            Assert.Contains(id, logged[0]["content"]);
+        }
     }
 }
