@@ -16,10 +16,7 @@ namespace QuasaRio.Aliyun
         public static IServiceCollection AddCardOcr(this IServiceCollection services, Action<CardOcrOptions>? options = null)
         {
             // Configures CardOcrOptions on its own, not through AliyunOptions.
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             services.AddSingleton<ICardOcrService, CardOcrService>();
             return services;
         }

@@ -33,6 +33,18 @@ namespace QuasaRio.Aliyun
     /// </summary>
     public static class AliyunExpand
     {
+        /// <summary>
+        /// Configures the options only when an action is given; without one they come from other
+        /// registrations or their defaults.
+        /// </summary>
+        internal static IServiceCollection ConfigureIfGiven<TOptions>(this IServiceCollection services, Action<TOptions>? options) where TOptions : class
+        {
+            if (options != null)
+            {
+                services.Configure(options);
+            }
+            return services;
+        }
 
         /// <summary>
         /// 添加阿里云SDK
@@ -44,10 +56,7 @@ namespace QuasaRio.Aliyun
         {
             // The same action fills one AliyunOptions object, and every singleton below reads its
             // own section from it.
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             services.AddHttpClient();
 
             // Each service here is a singleton, so it reads the options once, on first resolve.
@@ -91,10 +100,7 @@ namespace QuasaRio.Aliyun
             });
             // Without an action, LogsOptions keeps whatever other registrations or defaults
             // supply.
-            if (options != null)
-            {
-                builder.Services.Configure(options);
-            }
+            builder.Services.ConfigureIfGiven(options);
             // Registered as an extra ILoggerProvider, so it runs alongside the other providers
             // rather than replacing them.
             builder.Services.AddSingleton<ILoggerProvider, AliyunLoggerProvider>();
@@ -134,10 +140,7 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddRabbitMQ(this IServiceCollection services, Action<RabbitMQOptions>? options = null)
         {
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             services.AddSingleton<IRabbitMQProducer, RabbitMQProducer>();
             return services;
         }
@@ -150,10 +153,7 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddRabbitMQMonitor<T>(this IServiceCollection services, Action<RabbitMQMonitorBackgroundServiceOptions>? options = null) where T : IRabbitMQMonitor
         {
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             // Transient, so the background service gets a fresh monitor each time it resolves one.
             // Calling this again with another T adds a second registration.
             services.AddTransient(typeof(IRabbitMQMonitor), typeof(T));
@@ -173,10 +173,7 @@ namespace QuasaRio.Aliyun
         {
             // The monitor is registered on the same collection that AddAliyun filled, so it can
             // depend on the core services.
-            if (options != null)
-            {
-                aliyun.Service.Configure(options);
-            }
+            aliyun.Service.ConfigureIfGiven(options);
             aliyun.Service.AddTransient(typeof(IRocketMQMonitor), typeof(T));
             aliyun.Service.AddHostedService<RocketMQMonitorBackgroundService>();
             return aliyun;
@@ -194,10 +191,7 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddRealNameAuth(this IServiceCollection services, Action<RealNameAuthOptions>? options = null)
         {
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             // AddHttpClient registers IHttpClientFactory; calling it from several of these methods
             // is harmless.
             services.AddHttpClient();
@@ -218,10 +212,7 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddMobileTransferValidate(this IServiceCollection services, Action<MobileTransferOptions>? options = null)
         {
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             services.AddHttpClient();
             services.AddSingleton<IMobileTransferValidate, MobileTransferValidate>();
             return services;
@@ -237,10 +228,7 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddMobileTransferValidate2(this IServiceCollection services, Action<MobileTransferOptions>? options = null)
         {
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             services.AddHttpClient();
             // Same interface as AddMobileTransferValidate; the later registration wins when
             // resolving a single instance.
@@ -261,10 +249,7 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddRealNameAuthV2(this IServiceCollection services, Action<RealNameAuthOptions>? options = null)
         {
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             services.AddHttpClient();
             // Shares IRealNameAuth with AddRealNameAuth. Whichever is registered last is the one
             // that resolves.
@@ -280,10 +265,7 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddAFS2(this IServiceCollection services, Action<AFS2.AFSOptions>? options = null)
         {
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             services.AddHttpClient();
             // Lives in the AFS2 namespace, so it does not clash with the AFS.IAFS registered by
             // AddAliyun.
@@ -302,10 +284,7 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddLogistics(this IServiceCollection services, Action<LogisticsOptions>? options = null)
         {
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             services.AddHttpClient();
             services.AddSingleton<ILogistics, Logistics.Logistics>();
             return services;
@@ -321,10 +300,7 @@ namespace QuasaRio.Aliyun
         /// <returns></returns>
         public static IServiceCollection AddFaceIdCard(this IServiceCollection services, Action<Logistics.FaceIdCardOptions>? options = null)
         {
-            if (options != null)
-            {
-                services.Configure(options);
-            }
+            services.ConfigureIfGiven(options);
             services.AddHttpClient();
             services.AddSingleton<IFaceIdCard, FaceIdCard.FaceIdCard>();
             return services;
