@@ -62,10 +62,9 @@ namespace QuasaRio.Aliyun.Mongo
             collectionName = typeof(T).FullName;
             foreach (Attribute attr in Attribute.GetCustomAttributes(typeof(T)))  //反射类特性
             {
-                if (attr is MongoTableAttribute)
+                if (attr is MongoTableAttribute tableAttribute)
                 {
-                    MongoTableAttribute scriptattr = (MongoTableAttribute)attr;  //取name 的值
-                    collectionName = scriptattr.Name;
+                    collectionName = tableAttribute.Name;  //取name 的值
                 }
                 else if (attr is DataAnnotations.MongoTableAttribute annotation)
                 {
@@ -133,12 +132,12 @@ namespace QuasaRio.Aliyun.Mongo
             IList<IPipelineStageDefinition> pipelines = new List<IPipelineStageDefinition>();
             var stageN = new JsonPipelineStageDefinition<T, T>(jsonNear);
             var stageS = new JsonPipelineStageDefinition<T, T>(jsonSort);
-            var stageKip = new JsonPipelineStageDefinition<T, T>(jsonPageSkip);
+            var stageSkip = new JsonPipelineStageDefinition<T, T>(jsonPageSkip);
             var stageL = new JsonPipelineStageDefinition<T, TResult>(jsonPageLimit);
 
             pipelines.Add(stageN);
             pipelines.Add(stageS);
-            pipelines.Add(stageKip);
+            pipelines.Add(stageSkip);
             pipelines.Add(stageL);
             if (!string.IsNullOrEmpty(jsonProject))
             {
