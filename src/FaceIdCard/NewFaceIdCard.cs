@@ -197,9 +197,7 @@ namespace QuasaRio.Aliyun.FaceIdCard
                 }
                 else
                 {
-                    string error = post.Msg;
-
-                    throw new Exception("活体检测_初始化校验失败" + error);
+                    throw new Exception("活体检测_初始化校验失败" + post.Msg);
                 }
             }
             catch (Exception ex)
@@ -218,7 +216,7 @@ namespace QuasaRio.Aliyun.FaceIdCard
         {
             var view = new LifeCheck();
             using var httpClient = _httpClientFactory.CreateClient();
-            _logger.LogInformation($"活体检测_初始化:[{returnUrl}][{title}]{string.Format("[{0}]", wxMiniProgram)}[{actionLiveList}][{style}]{string.Format("[{0}]", actionMutex)}{string.Format("[{0}]", antiCameraHack)}{string.Format("[{0}]", showSuccess)}{string.Format("[{0}]", showFail)}{string.Format("[{0}]", hideGuidePage)}{string.Format("[{0}]", foreLiveOn)}{string.Format("[{0}]", backLiveOn)}");
+            _logger.LogInformation($"活体检测_初始化:[{returnUrl}][{title}][{wxMiniProgram}][{actionLiveList}][{style}][{actionMutex}][{antiCameraHack}][{showSuccess}][{showFail}][{hideGuidePage}][{foreLiveOn}][{backLiveOn}]");
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("APPCODE", _faceIdCardOptions.AppCode);
             // 设置请求参数
             var postdata = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>()
@@ -266,9 +264,7 @@ namespace QuasaRio.Aliyun.FaceIdCard
                 }
                 else
                 {
-                    string error = post.Msg;
-
-                    throw new Exception("活体检测_初始化校验失败" + error);
+                    throw new Exception("活体检测_初始化校验失败" + post.Msg);
                 }
             }
             catch (Exception ex)

@@ -42,7 +42,7 @@ namespace QuasaRio.Aliyun.Logs
             {
                 form = formStr;
             }
-            if (responseStatusCode != (int)200)
+            if (responseStatusCode != StatusCodes.Status200OK)
             {
                 logs.Error("ExceptionLogs", JsonConvert.SerializeObject(new { headers = httpRequest.Headers, uri = httpRequest.Path.Value, form = form, responseContent = responseContent }), exception);
             }

@@ -70,7 +70,6 @@ namespace QuasaRio.Aliyun.MNS
                 Queue cQueue = GetNativeQueue(QueueName);
                 SendMessageRequest request = new SendMessageRequest(MessageBody);
                 SendMessageResponse response = cQueue.SendMessage(request);
-                var s = response.HttpStatusCode;
                 messageId = response.MessageId;
 
                 Logs.LogInformation("队列发送消息结果:" + messageId);

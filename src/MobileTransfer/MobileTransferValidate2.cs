@@ -52,9 +52,8 @@ namespace QuasaRio.Aliyun.MobileTransfer
                     ret.Headers.TryGetValues("X-Ca-Request-Id", out var RequestId);
                     ret.Headers.TryGetValues("X-Ca-Error-Code", out var CaErrorCode);
                     ret.Headers.TryGetValues("X-Ca-Error-Message", out var CaErrorMessage);
-                    // GetHashCode on the status enum logs its numeric value, e.g. 403 for
-                    // Forbidden.
-                    _logger.LogInformation($"聚美智数实名认证 状态码 {ret.StatusCode.GetHashCode()} {RequestId?.FirstOrDefault()} {CaErrorCode?.FirstOrDefault()} {CaErrorMessage?.FirstOrDefault()} 返回 {content}");
+                    // The status is logged as its number, e.g. 403 for Forbidden.
+                    _logger.LogInformation($"聚美智数实名认证 状态码 {(int)ret.StatusCode} {RequestId?.FirstOrDefault()} {CaErrorCode?.FirstOrDefault()} {CaErrorMessage?.FirstOrDefault()} 返回 {content}");
                     if (ret.StatusCode == HttpStatusCode.OK)
                     {
                         JToken jToken = JToken.Parse(content);

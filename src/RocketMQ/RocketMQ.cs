@@ -31,9 +31,7 @@ namespace QuasaRio.Aliyun.RocketMQ
         /// <returns></returns>
         public Task<global::Aliyun.MQ.MQConsumer> GetConsumer(string messageTag = null)
         {
-            var Consumer = Client.GetConsumer(RocketMQOptions.InstanceId, RocketMQOptions.TopicName, RocketMQOptions.GroupId, messageTag);
-
-            return Task.FromResult(Consumer);
+            return Task.FromResult(Client.GetConsumer(RocketMQOptions.InstanceId, RocketMQOptions.TopicName, RocketMQOptions.GroupId, messageTag));
         }
 
         /// <summary>

@@ -59,8 +59,7 @@ namespace QuasaRio.Aliyun.Storage
 
         public Task<ObjectListing> GetList(string prefix)
         {
-            var ex = ossClient.ListObjects(storageOptions.BucketName, prefix);
-            return Task.FromResult(ex);
+            return Task.FromResult(ossClient.ListObjects(storageOptions.BucketName, prefix));
         }
 
 

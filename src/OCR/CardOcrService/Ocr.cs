@@ -121,7 +121,7 @@ namespace QuasaRio.Aliyun.OCR.CardOcrService
                 // For ID cards, "data" holds either a "face" or a "back" object, and each one has
                 // its own nested "data".
                 var jToken = JObject.Parse(response.Body.Data)["data"];
-                Models.IDCardResult model = new Models.IDCardResult();
+                Models.IDCardResult model;
                 // Only the presence of "face" is tested. Anything else is read as the back side,
                 // so a response with neither key throws on jToken["back"]["data"].
                 if(jToken["face"] is not null)

@@ -83,7 +83,7 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
                         using (var scope = serviceProvider.CreateScope())
                         { //在有依赖的情况下，等于线程启动的当前时间创建新的容器的实例（CreateScope)
                             logger.LogInformation("消息队列业务处理初始化服务对象:[" + e.DeliveryTag.ToString() + "]:[开始]");
-                            var rabbitMQProducer = (IRabbitMQMonitor)scope.ServiceProvider.GetService(typeof(IRabbitMQMonitor));
+                            var rabbitMQProducer = scope.ServiceProvider.GetService<IRabbitMQMonitor>();
                             logger.LogInformation("消息队列业务处理初始化服务对象:[" + e.DeliveryTag.ToString() + "]:[结束]");
 
                             logger.LogInformation("消息队列业务处理:[" + e.DeliveryTag.ToString() + "]:[开始]");
