@@ -55,13 +55,13 @@ namespace QuasaRio.Aliyun.Logs
             {
                 foreach (var result in response.Result.Logs)
                 {
-                    var Rresult = new Dictionary<string, string>();
+                    var row = new Dictionary<string, string>();
                     foreach (var keyValue in result)
                     {
                         // Add throws if one entry repeats a key.
-                        Rresult.Add(keyValue.Key, keyValue.Value);
+                        row.Add(keyValue.Key, keyValue.Value);
                     }
-                    dataResult.Add(Rresult);
+                    dataResult.Add(row);
                 }
                 return dataResult;
 

@@ -60,10 +60,10 @@ namespace QuasaRio.Aliyun.MobileTransfer
                     {
                         throw new Exception("MobileTransferValidateq请求失败" + result);
                     }
-                    var valide_obj = Newtonsoft.Json.Linq.JObject.Parse(result);
+                    var json = Newtonsoft.Json.Linq.JObject.Parse(result);
                     // Success needs both "success" to be true and "data.result" to equal "0",
                     // compared as text. Any other result code counts as a failure.
-                    if (Convert.ToBoolean(valide_obj["success"]) && $"{valide_obj["data"]["result"]}" == "0")
+                    if (Convert.ToBoolean(json["success"]) && $"{json["data"]["result"]}" == "0")
                     {
                         resultObj.IsSuccess = true;
                     }

@@ -35,11 +35,11 @@ namespace QuasaRio.Aliyun.RocketMQ
 
             // The first entry whose RocketMQName equals the name is used. The default name ""
             // matches only an entry whose name is an empty string.
-            RocketMQOptions? _RocketMQOptions = RocketMQOptions.FirstOrDefault(p => p.RocketMQName == name);
-            if (_RocketMQOptions != null)
+            RocketMQOptions? options = RocketMQOptions.FirstOrDefault(p => p.RocketMQName == name);
+            if (options != null)
             {
-                MQProducer producer = new MQClient(_RocketMQOptions.AccessKeyId, _RocketMQOptions.SecretAccessKey, _RocketMQOptions.Endpoint)
-                      .GetProducer(_RocketMQOptions.InstanceId, _RocketMQOptions.TopicName);
+                MQProducer producer = new MQClient(options.AccessKeyId, options.SecretAccessKey, options.Endpoint)
+                      .GetProducer(options.InstanceId, options.TopicName);
                 return Producer.GetOrAdd(name, producer);
             }
             // An unknown name throws instead of falling back to another queue.
@@ -55,10 +55,10 @@ namespace QuasaRio.Aliyun.RocketMQ
         /// <returns></returns>
         public TopicMessage PublishMessage(TopicMessage TopicMessage, string RocketMQName = "")
         {
-            TopicMessage ret_message = GetProducer(RocketMQName).PublishMessage(TopicMessage);
+            TopicMessage sentMessage = GetProducer(RocketMQName).PublishMessage(TopicMessage);
             // The message Id is logged so that sends can be traced.
-            logger.LogInformation("队列消息发送结果：Id=" + ret_message.Id);
-            return ret_message;
+            logger.LogInformation("队列消息发送结果：Id=" + sentMessage.Id);
+            return sentMessage;
         }
         /// <summary>
         /// 发送消息
@@ -70,14 +70,14 @@ namespace QuasaRio.Aliyun.RocketMQ
         /// <returns></returns>
         public string PublishMessage(string MessageTag, string MessageBody, string RocketMQName = "", int DeliverTime = 0)
         {
-            var TopicMessage = new TopicMessage(MessageBody, MessageTag);
+            var topicMessage = new TopicMessage(MessageBody, MessageTag);
             if (DeliverTime > 0)
             {
                 // DeliverTime is in seconds and the timestamp is in milliseconds, so 30 gives now
                 // + 30000. Zero or a negative value delivers immediately.
-                TopicMessage.StartDeliverTime = AliyunSDKUtils.GetNowTimeStamp() + DeliverTime * 1000;
+                topicMessage.StartDeliverTime = AliyunSDKUtils.GetNowTimeStamp() + DeliverTime * 1000;
             }
-            return PublishMessage(TopicMessage, RocketMQName).Id.ToString();
+            return PublishMessage(topicMessage, RocketMQName).Id.ToString();
         }
 
         /// <summary>
@@ -91,12 +91,12 @@ namespace QuasaRio.Aliyun.RocketMQ
         public string PublishMessage<T>(string MessageTag, T MessageBody, string RocketMQName = "", int DeliverTime = 0) where T : new()
         {
             // The body is sent as its Newtonsoft JSON serialization.
-            var TopicMessage = new TopicMessage(JsonConvert.SerializeObject(MessageBody), MessageTag);
+            var topicMessage = new TopicMessage(JsonConvert.SerializeObject(MessageBody), MessageTag);
             if (DeliverTime > 0)
             {
-                TopicMessage.StartDeliverTime = AliyunSDKUtils.GetNowTimeStamp() + DeliverTime * 1000;
+                topicMessage.StartDeliverTime = AliyunSDKUtils.GetNowTimeStamp() + DeliverTime * 1000;
             }
-            return PublishMessage(TopicMessage, RocketMQName).Id.ToString();
+            return PublishMessage(topicMessage, RocketMQName).Id.ToString();
         }
 
 

@@ -201,7 +201,7 @@ namespace QuasaRio.Aliyun.Logs.Logger
                     { "tracking",tracking},
                 };
 
-                var error = new PostLogsRequest(logsOptions.LogStore, new LogGroupInfo()
+                var request = new PostLogsRequest(logsOptions.LogStore, new LogGroupInfo()
                 {
                     Logs = new List<LogInfo>()
                     {
@@ -216,7 +216,7 @@ namespace QuasaRio.Aliyun.Logs.Logger
                     Topic = applicationName
                 });
                 // Each log entry is one HTTP request holding a single-entry log group.
-                await client.PostLogStoreLogsAsync(error);
+                await client.PostLogStoreLogsAsync(request);
             }
             catch (Exception ex)
             {

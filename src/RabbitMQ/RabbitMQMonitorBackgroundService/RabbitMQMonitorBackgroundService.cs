@@ -83,20 +83,20 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
                         using (var scope = serviceProvider.CreateScope())
                         { //在有依赖的情况下，等于线程启动的当前时间创建新的容器的实例（CreateScope)
                             logger.LogInformation("消息队列业务处理初始化服务对象:[" + e.DeliveryTag.ToString() + "]:[开始]");
-                            var rabbitMQProducer = scope.ServiceProvider.GetService<IRabbitMQMonitor>();
+                            var rabbitMQMonitor = scope.ServiceProvider.GetService<IRabbitMQMonitor>();
                             logger.LogInformation("消息队列业务处理初始化服务对象:[" + e.DeliveryTag.ToString() + "]:[结束]");
 
                             logger.LogInformation("消息队列业务处理:[" + e.DeliveryTag.ToString() + "]:[开始]");
                             // If no IRabbitMQMonitor is registered, the null-conditional call
                             // yields a null task, and awaiting it throws; the catch below logs
                             // that.
-                            var receiptHandle = await rabbitMQProducer?.ReceiveMessage(this.rabbitMQMonitorBackgroundServiceOptions.RabbitMQOptions, monitorOptions[receivedConsumer.Model.ChannelNumber], new RabbitMessage
+                            var handled = await rabbitMQMonitor?.ReceiveMessage(this.rabbitMQMonitorBackgroundServiceOptions.RabbitMQOptions, monitorOptions[receivedConsumer.Model.ChannelNumber], new RabbitMessage
                             {
                                 DeliveryTag = e.DeliveryTag,
                                 MessageBody = messageBody
                             });
                             logger.LogInformation("消息队列业务处理:[" + e.DeliveryTag.ToString() + "]:[结束]");
-                            if (receiptHandle == true)
+                            if (handled == true)
                             {
                                 receivedConsumer.Model.BasicAck(e.DeliveryTag, false);
                             }
