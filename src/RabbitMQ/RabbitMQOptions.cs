@@ -1,3 +1,5 @@
+using RabbitMQ.Client;
+
 namespace QuasaRio.Aliyun.RabbitMQ
 {
     /// <summary>
@@ -22,7 +24,7 @@ namespace QuasaRio.Aliyun.RabbitMQ
                 // Port unset still connects.
                 if (port <= 0)
                 {
-                    return 5672;
+                    return Protocols.DefaultProtocol.DefaultPort;
                 }
                 return port;
             }
