@@ -70,22 +70,28 @@ namespace QuasaRio.Aliyun.Logs
         }
 
         /// <summary>
-        /// Writes one Error entry to the default LogStore through this class's client, with the
-        /// fields that AliyunLogger writes.
+        /// Writes one Error entry to the default LogStore.
         /// </summary>
         public void Error(string module, string content, Exception exception)
         {
-            var logger = new AliyunLogger(Client, string.Empty, module, new LogsOptions { LogStore = logsOptions.LogStore }, null, new LoggerExternalScopeProvider());
-            logger.Log(LogLevel.Error, default, content, exception, (state, _) => state);
+            Write(LogLevel.Error, module, content, exception);
         }
 
         /// <summary>
-        /// Writes one Information entry to the default LogStore, as Error does.
+        /// Writes one Information entry to the default LogStore.
         /// </summary>
         public void Info(string content)
         {
-            var logger = new AliyunLogger(Client, string.Empty, string.Empty, new LogsOptions { LogStore = logsOptions.LogStore }, null, new LoggerExternalScopeProvider());
-            logger.Log(LogLevel.Information, default, content, null, (state, _) => state);
+            Write(LogLevel.Information, string.Empty, content, null);
+        }
+
+        /// <summary>
+        /// Writes one entry through this class's client, with the fields that AliyunLogger writes.
+        /// </summary>
+        private void Write(LogLevel logLevel, string module, string content, Exception? exception)
+        {
+            var logger = new AliyunLogger(Client, string.Empty, module, new LogsOptions { LogStore = logsOptions.LogStore }, null, new LoggerExternalScopeProvider());
+            logger.Log(logLevel, default, content, exception, (state, _) => state);
         }
     }
 }
