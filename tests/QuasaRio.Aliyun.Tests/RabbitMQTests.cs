@@ -16,7 +16,8 @@ namespace QuasaRio.Aliyun.Tests
 
         public class Inbox
         {
-            public bool Answer;
+            public bool? FirstAnswer;
+            public int Deliveries;
             public readonly TaskCompletionSource<RabbitMessage> Received = new(TaskCreationOptions.RunContinuationsAsynchronously);
         }
 
@@ -31,15 +32,21 @@ namespace QuasaRio.Aliyun.Tests
 
             public Task<bool> ReceiveMessage(RabbitMQOptions rabbitMQOptions, RabbitMQMonitorOptions rabbitMQMonitorOptions, RabbitMessage rabbitMessage)
             {
+                // The first delivery answers FirstAnswer, or throws when it is null; later ones yield true.
+                if (Interlocked.Increment(ref inbox.Deliveries) == 1 && inbox.FirstAnswer != true)
+                {
+                    return inbox.FirstAnswer == false ? Task.FromResult(false) : throw new InvalidOperationException("handler failed");
+                }
                 inbox.Received.TrySetResult(rabbitMessage);
-                return Task.FromResult(inbox.Answer);
+                return Task.FromResult(true);
             }
         }
 
         [Theory]
-        [InlineData(true, 0u)]
-        [InlineData(false, 1u)]
-        public async Task APublishedMessageReachesTheMonitorAndIsAckedOnlyWhenItYieldsTrue(bool answer, uint leftInQueue)
+        [InlineData(true, 1)]
+        [InlineData(false, 2)]
+        [InlineData(null, 2)]
+        public async Task APublishedMessageIsRequeuedUntilTheMonitorYieldsTrueAndThenAcked(bool? firstAnswer, int deliveries)
         {
             string queue = "quasario-test-" + Guid.NewGuid().ToString("N");
             using var connection = new ConnectionFactory { HostName = Connection.HostName, UserName = "guest", Password = "guest" }.CreateConnection();
@@ -47,7 +54,7 @@ namespace QuasaRio.Aliyun.Tests
             // Bound before the host starts, because the service declares and binds it in the background.
             channel.QueueDeclare(queue, durable: true, exclusive: false, autoDelete: false);
             channel.QueueBind(queue, "amq.direct", queue);
-            var inbox = new Inbox { Answer = answer };
+            var inbox = new Inbox { FirstAnswer = firstAnswer };
             using var host = new HostBuilder().ConfigureServices(services =>
             {
                 services.AddSingleton(inbox);
@@ -66,7 +73,8 @@ namespace QuasaRio.Aliyun.Tests
             await host.StopAsync();
 
             Assert.Equal("hello", message.MessageBody);
-            Assert.Equal(leftInQueue, channel.QueueDeclarePassive(queue).MessageCount);
+            Assert.Equal(deliveries, inbox.Deliveries);
+            Assert.Equal(0u, channel.QueueDeclarePassive(queue).MessageCount);
             channel.QueueDelete(queue);
         }
     }

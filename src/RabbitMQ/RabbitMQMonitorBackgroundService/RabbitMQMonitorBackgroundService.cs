@@ -67,7 +67,7 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
                  );
                 EventingBasicConsumer consumer = new EventingBasicConsumer(curChannel);
                 // Messages arrive with autoAck off, so only a true result from the handler acks
-                // them; false, null or an exception leaves the message unacked on this channel.
+                // them; false, null or an exception rejects the message back into the queue.
                 consumer.Received += async (sender, e) =>
                 {
                     var receivedConsumer = (EventingBasicConsumer)sender;
@@ -89,7 +89,7 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
                             logger.LogInformation("消息队列业务处理:[" + e.DeliveryTag.ToString() + "]:[开始]");
                             // If no IRabbitMQMonitor is registered, the null-conditional call
                             // yields a null task, and awaiting it throws; the catch below logs
-                            // that.
+                            // that and requeues the message.
                             var handled = await rabbitMQMonitor?.ReceiveMessage(this.rabbitMQMonitorBackgroundServiceOptions.RabbitMQOptions, monitorOptions[receivedConsumer.Model.ChannelNumber], new RabbitMessage
                             {
                                 DeliveryTag = e.DeliveryTag,
@@ -100,12 +100,21 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
                             {
                                 receivedConsumer.Model.BasicAck(e.DeliveryTag, false);
                             }
+                            else
+                            {
+                                receivedConsumer.Model.BasicReject(e.DeliveryTag, true);
+                            }
                             //处理完成后确认消息
                         }
                     }
                     catch (Exception ex)
                     {
                         logger.LogError(ex, "消息队列接收业务处理异常:[" + e.DeliveryTag.ToString() + "]:[VirtualHost=" + vhost + "][MonitorOption=" + JsonConvert.SerializeObject(monitorOptions[receivedConsumer.Model.ChannelNumber]) + "]:"+messageBody);
+                        // A closed channel has already given its unacked messages back to the queue.
+                        if (receivedConsumer.Model.IsOpen)
+                        {
+                            receivedConsumer.Model.BasicReject(e.DeliveryTag, true);
+                        }
                     }
                 };
                 // Registration has to come before BasicConsume, because deliveries can start as
