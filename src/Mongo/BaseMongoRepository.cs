@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace QuasaRio.Aliyun.Mongo
 {
@@ -50,8 +51,8 @@ namespace QuasaRio.Aliyun.Mongo
         /// <returns></returns>
         public override (List<TResult>, int) FindNear<TResult>(double lng, double lat, int maxDistance, string jsonQuery, int pageIndex, int pageSize)
         {
-            string region = "$and:{RegionCode:/" + RegionCode + "/} " + jsonQuery;
-            return base.FindNear<TResult>(lng, lat, maxDistance, jsonQuery, pageIndex, pageSize);
+            string region = ",'query':{$and:[{RegionCode:/" + RegionCode + "/}" + Regex.Replace(jsonQuery ?? "", @"^\s*,\s*['""]?query['""]?\s*:", ",") + "]}";
+            return base.FindNear<TResult>(lng, lat, maxDistance, region, pageIndex, pageSize);
         }
         /// <summary>
         /// 附近查询
@@ -65,8 +66,8 @@ namespace QuasaRio.Aliyun.Mongo
         /// <returns></returns>
         public override (List<TResult>, int) FindNear<TResult>(GeoOption findNearOption, string jsonQuery, string jsonProject, int pageIndex, int pageSize)
         {
-            string region = "$and:{RegionCode:/" + RegionCode + "/} " + jsonQuery;
-            return base.FindNear<TResult>(findNearOption, jsonQuery, jsonProject, pageIndex, pageSize);
+            string region = ",'query':{$and:[{RegionCode:/" + RegionCode + "/}" + Regex.Replace(jsonQuery ?? "", @"^\s*,\s*['""]?query['""]?\s*:", ",") + "]}";
+            return base.FindNear<TResult>(findNearOption, region, jsonProject, pageIndex, pageSize);
         }
     }
 }

@@ -4,6 +4,7 @@ using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Driver;
 using QuasaRio.Aliyun.Mongo;
+using System.Security.Claims;
 using Xunit;
 
 namespace QuasaRio.Aliyun.Tests
@@ -35,6 +36,7 @@ namespace QuasaRio.Aliyun.Tests
     {
         public string Name { get; set; }
         public string Kind { get; set; }
+        public string RegionCode { get; set; }
     }
 
     public class ShopView : BaseGeo
@@ -152,15 +154,18 @@ namespace QuasaRio.Aliyun.Tests
             Assert.False(notes.Delete(n => n.Rank == 99));
         }
 
+        private void SignInWithRegion(string regionCode)
+            => services.GetRequiredService<IHttpContextAccessor>().HttpContext.User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim("Expand", "{'RegionCode':'" + regionCode + "'}") }));
+
         private IMongoUtil<Shop> Shops()
         {
             var shops = services.GetRequiredService<IMongoUtil<Shop>>();
-            // From (120.0, 30.0): about 111 m, 1.1 km and 11 km away.
+            // From (120.0, 30.0): about 96 m, 960 m and 9.6 km away.
             shops.InsertMany(new[]
             {
-                new Shop { Name = "far", Kind = "cafe", loc = new GEOCoordinates { coordinates = new[] { 120.1, 30.0 } } },
-                new Shop { Name = "near", Kind = "cafe", loc = new GEOCoordinates { coordinates = new[] { 120.001, 30.0 } } },
-                new Shop { Name = "middle", Kind = "bar", loc = new GEOCoordinates { coordinates = new[] { 120.01, 30.0 } } },
+                new Shop { Name = "far", Kind = "cafe", RegionCode = "320106", loc = new GEOCoordinates { coordinates = new[] { 120.1, 30.0 } } },
+                new Shop { Name = "near", Kind = "cafe", RegionCode = "330102", loc = new GEOCoordinates { coordinates = new[] { 120.001, 30.0 } } },
+                new Shop { Name = "middle", Kind = "bar", RegionCode = "320102", loc = new GEOCoordinates { coordinates = new[] { 120.01, 30.0 } } },
             });
             return shops;
         }
@@ -174,6 +179,8 @@ namespace QuasaRio.Aliyun.Tests
             Assert.Equal(2, total);
             Assert.Equal(new[] { "near", "middle" }, shops.Select(s => s.Name));
             Assert.InRange(shops[0].distance, 90, 110);
+            SignInWithRegion("3301");
+            Assert.Equal(new[] { "near" }, repository.FindNear<Shop>(120.0, 30.0, 2000, "", 1, 10).Item1.Select(s => s.Name));
             // Outside a request, as in a background service, there is no HttpContext.
             services.GetRequiredService<IHttpContextAccessor>().HttpContext = null;
             Assert.Equal(2, repository.FindNear<Shop>(120.0, 30.0, 2000, "", 1, 10).Item2);
@@ -184,13 +191,16 @@ namespace QuasaRio.Aliyun.Tests
         {
             var option = new GeoOption { Center = new[] { 120.0, 30.0 }, MaxDistance = 20000 };
 
-            var (shops, total) = Shops().FindNear<ShopView>(option, ",'query':{'Kind':'cafe'}", "{'$project':{'Name':1,'loc':1,'distance':1}}", 2, 1);
+            var repository = Shops();
+            var (shops, total) = repository.FindNear<ShopView>(option, ",'query':{'Kind':'cafe'}", "{'$project':{'Name':1,'loc':1,'distance':1}}", 2, 1);
 
             Assert.Equal(2, total);
             var shop = Assert.Single(shops);
             Assert.Equal("far", shop.Name);
             Assert.Equal(new[] { 120.1, 30.0 }, shop.loc.coordinates);
             Assert.InRange(shop.distance, 9000, 10000);
+            SignInWithRegion("3201");
+            Assert.Equal(1, repository.FindNear<Shop>(option, ",'query':{'Kind':'cafe'}", "", 1, 10).Item2);
         }
 
         [Fact]
