@@ -1,5 +1,6 @@
 using Aliyun.Api.LogService.Domain.Log;
 using Aliyun.Api.LogService;
+using Aliyun.Api.LogService.Infrastructure.Protocol;
 using Aliyun.Api.LogService.Infrastructure.Protocol.Http;
 using Microsoft.Extensions.Options;
 using Microsoft.Extensions.Logging;
@@ -49,7 +50,9 @@ namespace QuasaRio.Aliyun.Logs
                 Reverse = reverse
             }
             );
-            // Always returns a list, empty when nothing matches.
+            // A failed request throws with the service's error; else this returns a list, empty
+            // when nothing matches.
+            response.EnsureSuccess();
             var dataResult = new List<Dictionary<string, string>>();
             if (response.Result.Logs != null && response.Result.Logs.Count > 0)
             {

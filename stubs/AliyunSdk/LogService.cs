@@ -1,6 +1,7 @@
 // Local stand-in for the Alibaba Cloud log service SDK (Aliyun.Api.LogService) and the log service.
 // Entries are appended as JSON lines to endpoint/project/logstore.log under the local folder that
-// the endpoint names, so a reader in another process finds them.
+// the endpoint names, so a reader in another process finds them. Reading a log store that has no
+// file yet fails, as reading an unknown log store does on the service.
 using Aliyun.Api.LogService.Domain.Log;
 using Aliyun.Api.LogService.Infrastructure.Protocol.Http;
 using Newtonsoft.Json;
@@ -71,10 +72,13 @@ namespace Aliyun.Api.LogService.Infrastructure.Protocol.Http
         {
             string file = StoreFile(request.ProjectName ?? project, request.Logstore);
             var entries = new List<StoredLog>();
-            if (File.Exists(file))
+            if (!File.Exists(file))
             {
-                using var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                using var reader = new StreamReader(stream);
+                return Task.FromResult(new LogServiceResponse<GetLogsResult> { Error = "LogStoreNotExist: logstore " + request.Logstore + " does not exist" });
+            }
+            using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(stream))
+            {
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
@@ -116,6 +120,18 @@ namespace Aliyun.Api.LogService.Infrastructure.Protocol.Http
     public class LogServiceResponse<TResult>
     {
         public TResult Result { get; set; }
+
+        /// <summary>The service's error code and message; null on success.</summary>
+        internal string Error { get; set; }
+    }
+}
+
+namespace Aliyun.Api.LogService.Infrastructure.Protocol
+{
+    public static class ResponseExtensions
+    {
+        public static LogServiceResponse<TResult> EnsureSuccess<TResult>(this LogServiceResponse<TResult> response)
+            => response.Error == null ? response : throw new InvalidOperationException(response.Error);
     }
 }
 
