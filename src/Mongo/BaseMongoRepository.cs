@@ -51,8 +51,8 @@ namespace QuasaRio.Aliyun.Mongo
         /// <returns></returns>
         public override (List<TResult>, int) FindNear<TResult>(double lng, double lat, int maxDistance, string jsonQuery, int pageIndex, int pageSize)
         {
-            string region = ",'query':{$and:[{RegionCode:/" + RegionCode + "/}" + Regex.Replace(jsonQuery ?? "", @"^\s*,\s*['""]?query['""]?\s*:", ",") + "]}";
-            return base.FindNear<TResult>(lng, lat, maxDistance, region, pageIndex, pageSize);
+            // The base method goes on to the GeoOption overload below, which adds the region.
+            return base.FindNear<TResult>(lng, lat, maxDistance, jsonQuery, pageIndex, pageSize);
         }
         /// <summary>
         /// 附近查询
