@@ -146,26 +146,26 @@ namespace QuasaRio.Aliyun.Mongo
                 pipelines.Add(stageP);
             }
 
-            var pipCategory = new PipelineStagePipelineDefinition<T, TResult>(pipelines);
-            var aggCategory = mongoCollection.Aggregate(pipCategory);
+            var pipeline = new PipelineStagePipelineDefinition<T, TResult>(pipelines);
+            var cursor = mongoCollection.Aggregate(pipeline);
             List<TResult> resTemp = new List<TResult>();
-            while (aggCategory.MoveNext())
+            while (cursor.MoveNext())
             {
-                resTemp.AddRange(aggCategory.Current);
+                resTemp.AddRange(cursor.Current);
             }
 
             string jsonCount = "{$group:{_id : null, total:{ $sum: 1 }}}";
             //统计总条数
-            IList<IPipelineStageDefinition> pipelines1 = new List<IPipelineStageDefinition>();
-            pipelines1.Add(stageN);
+            IList<IPipelineStageDefinition> countPipelines = new List<IPipelineStageDefinition>();
+            countPipelines.Add(stageN);
             var stageCount = new JsonPipelineStageDefinition<T, BsonDocument>(jsonCount);
-            pipelines1.Add(stageCount);
-            var pipCategory1 = new PipelineStagePipelineDefinition<T, BsonDocument>(pipelines1);
-            var aggCategory1 = mongoCollection.Aggregate(pipCategory1);
+            countPipelines.Add(stageCount);
+            var countPipeline = new PipelineStagePipelineDefinition<T, BsonDocument>(countPipelines);
+            var countCursor = mongoCollection.Aggregate(countPipeline);
             int total = 0;
-            if (aggCategory1.MoveNext())
+            if (countCursor.MoveNext())
             {
-                total = ((int?)aggCategory1.Current.FirstOrDefault()?.GetValue("total")) ?? 0;
+                total = ((int?)countCursor.Current.FirstOrDefault()?.GetValue("total")) ?? 0;
             }
             return (resTemp, total);
         }
