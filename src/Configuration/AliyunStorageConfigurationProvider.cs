@@ -50,7 +50,7 @@ namespace QuasaRio.Aliyun.Configuration
                 // it needs to quote the failing lines on a syntax error.
                 int size = 0;
                 //读取 GET的内容. 读写到到一个自定义的内存MemoryStream中；
-                while ((size = stream.Read(byteArray, 0, 1024)) != 0)
+                while ((size = stream.Read(byteArray, 0, byteArray.Length)) != 0)
                 {
                     memoryStream.Write(byteArray, 0, size);
                 }
