@@ -24,7 +24,7 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
         private ILogger<RabbitMQMonitorBackgroundService> logger;
         IServiceProvider serviceProvider;
         IConnection connection;
-        Dictionary<int, IModel> channel;
+        Dictionary<int, IModel> channels;
         ConcurrentDictionary<int, RabbitMQMonitorOptions> monitorOptions;
         public RabbitMQMonitorBackgroundService(IOptions<RabbitMQMonitorBackgroundServiceOptions> options, ILogger<RabbitMQMonitorBackgroundService> _logger, IServiceProvider _serviceProvider)
         {
@@ -39,7 +39,7 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
             factory.HostName = rabbitMQMonitorBackgroundServiceOptions.RabbitMQOptions.HostName;
             factory.Port = rabbitMQMonitorBackgroundServiceOptions.RabbitMQOptions.Port;
             connection = factory.CreateConnection();
-            channel = new Dictionary<int, IModel>();
+            channels = new Dictionary<int, IModel>();
             monitorOptions = new ConcurrentDictionary<int, RabbitMQMonitorOptions>();
         }
         private IModel CreateConsumerChannel(string exchange,string _queueName)
@@ -119,7 +119,7 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
                 };
                 // Registration has to come before BasicConsume, because deliveries can start as
                 // soon as consuming begins.
-                channel.Add(curChannel.ChannelNumber, curChannel);
+                channels.Add(curChannel.ChannelNumber, curChannel);
                 monitorOptions.TryAdd(curChannel.ChannelNumber, item);
                 curChannel.BasicConsume(queue: item.QueueName, autoAck: false, consumer: consumer);
             }
@@ -130,13 +130,13 @@ namespace QuasaRio.Aliyun.RabbitMQ.RabbitMQMonitorBackgroundService
         public override Task StopAsync(CancellationToken cancellationToken)
         {
             // Channels are closed before the connection so that each closes cleanly.
-            if (channel != null && channel.Count > 0)
+            if (channels != null && channels.Count > 0)
             {
-                foreach (var vitem in channel)
+                foreach (var pair in channels)
                 {
-                    if (vitem.Value.IsOpen)
+                    if (pair.Value.IsOpen)
                     {
-                        vitem.Value.Close();
+                        pair.Value.Close();
                     }
                 }
             }
